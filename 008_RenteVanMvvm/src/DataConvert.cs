@@ -1,0 +1,62 @@
+using System;
+using System.Windows.Data;
+
+namespace RenteVan.Mvvm
+{
+    public class DataConvert : IValueConverter
+    {
+        string senderParameter = "";
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // The binding parameter picks the conversion; an unknown one gives null.
+            switch (parameter.ToString())
+            {
+                case "Size":
+                    return ConvertToKmgtpe(double.Parse(value.ToString()));
+                case "OpenAndClose":
+                    if (value.ToString() == "0")
+                        return false;
+                    
+                    return true;
+                case "SMS":
+                    // Each flag is one bit of the value: MAIL bit 0, SMS bit 1, WIN bit 2; e.g. 5
+                    // sets MAIL and WIN.
+                    if (0 == (long.Parse(value.ToString()) & ((long)1 << 1)))
+                        return false;
+                    
+                    return true;
+                case "WIN":
+                    if (0 == (long.Parse(value.ToString()) & ((long)1 << 2)))
+                        return false;
+                    
+                    return true;
+                case "MAIL":
+                    if (0 == (long.Parse(value.ToString()) & ((long)1 << 0)))
+                        return false;
+                    
+                    return true;
+                default: return null;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            senderParameter = parameter.ToString();
+            return bool.Parse(value.ToString()) ? 1 : 0;
+        }
+
+        public string ConvertToKmgtpe(double input_bytes)
+        {
+            if (input_bytes == 0)
+                return "0";
+            Int64 bytes = (Int64)input_bytes;
+            if (bytes < 1024)
+            { return bytes + " B"; }
+            // Unit index from log base 1024, e.g. 1536 bytes gives place 1, shown as "1.5 KB".
+            // Values of 1024^7 or more run past "KMGTPE".
+            int place = (int)(Math.Log(bytes) / Math.Log(1024));
+            return String.Format("{0:F1} {1}B", bytes / Math.Pow(1024, place), "KMGTPE"[place - 1]);
+        }
+    }
+}

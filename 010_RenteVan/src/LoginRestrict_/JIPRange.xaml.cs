@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace RenteVan.LoginRestrict_
+{
+    /// <summary>
+    /// IP range control
+    /// </summary>
+    public partial class JIPRange : UserControl
+    {
+        public JIPRange()
+        {
+            // Loads this control's markup, whose layout is an empty Grid.
+            InitializeComponent();
+        }
+    }
+}
