@@ -1,0 +1,21 @@
+using System.Windows.Controls;
+using RenteVan.Mvvm;
+
+namespace RenteVan
+{
+    /// <summary>
+    /// The one place that maps a menu FunctionType to its page. A type with no page here
+    /// (Log_Protect: its page is not part of this code) shows nothing.
+    /// </summary>
+    public static class PageMap
+    {
+        public static UserControl CreatePage(FunctionType type)
+        {
+            switch (type)
+            {
+                default:
+                    return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,97 @@
+// Stand-in for the protection agent on the managed server: it keeps each server's state in
+// memory for the process. What the host owns (its items, sites, users, ...) comes from
+// agent-data.json, copied per server on first use; calls change that copy. Not the real agent;
+// see README.md (stubs/).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+
+namespace JRpc
+{
+    public static class Agent
+    {
+        static readonly object sync = new object();
+        static readonly Dictionary<string, JObject> servers = new Dictionary<string, JObject>();
+        static JObject template;
+
+        /// <summary>The lock that every stand-in call holds while it reads or changes a server's state.</summary>
+        public static object Sync => sync;
+
+        /// <summary>The key of the server a call addresses: the first hid, as the client builds it.</summary>
+        public static string Key(string[] hids)
+        {
+            if (hids == null || hids.Length == 0 || string.IsNullOrEmpty(hids[0]))
+                throw new ArgumentException("no server address");
+            return hids[hids.Length > 1 ? 1 : 0];
+        }
+
+        /// <summary>The server's state (a copy of agent-data.json made on first use). Callers lock Sync.</summary>
+        public static JObject Server(string[] hids)
+        {
+            lock (sync)
+            {
+                string key = Key(hids);
+                JObject state;
+                if (!servers.TryGetValue(key, out state))
+                {
+                    state = (JObject)Template.DeepClone();
+                    servers[key] = state;
+                }
+                return state;
+            }
+        }
+
+        /// <summary>A section of the server's state, created empty when missing.</summary>
+        public static T Section<T>(string[] hids, string name) where T : JToken, new()
+        {
+            lock (sync)
+            {
+                JObject state = Server(hids);
+                T token = state[name] as T;
+                if (token == null)
+                {
+                    token = new T();
+                    state[name] = token;
+                }
+                return token;
+            }
+        }
+
+        /// <summary>The data file as shipped (read-only use).</summary>
+        public static JObject Template
+        {
+            get
+            {
+                lock (sync)
+                {
+                    if (template == null)
+                    {
+                        using (Stream stream = typeof(Agent).Assembly.GetManifestResourceStream("agent-data.json"))
+                        using (StreamReader reader = new StreamReader(stream))
+                        {
+                            template = JObject.Parse(reader.ReadToEnd());
+                        }
+                    }
+                    return template;
+                }
+            }
+        }
+
+        /// <summary>Forgets every server's state (a new agent process).</summary>
+        public static void Reset()
+        {
+            lock (sync)
+            {
+                servers.Clear();
+            }
+        }
+
+        /// <summary>Answers on a worker thread, as a reply from the network would arrive; the answer locks Sync itself.</summary>
+        public static void Reply(Action answer)
+        {
+            ThreadPool.QueueUserWorkItem(_ => answer());
+        }
+    }
+}
