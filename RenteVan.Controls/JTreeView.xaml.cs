@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using JRpc.FileManager;
@@ -101,18 +103,35 @@ namespace RenteVan.Controls
             }
             var vm = WebSiteViewModel.CreateInstance();
             if (vm == null) { return; }
-            vm.AsyncGetWebSites(() => Dispatcher.BeginInvoke((System.Action)(() =>
+            ThreadPool.QueueUserWorkItem(_ =>
             {
-                lock (vm.CacheWebSites)
-                {
-                    vm.CacheWebSites.ToList().ForEach(AddSite);
-                }
-            })));
+                // Waits for a load already running, so the list is complete.
+                while (!vm.IsGetSitesAsync()) { Thread.Sleep(100); }
+                List<WebSiteInfo> sites;
+                lock (vm.CacheWebSites) { sites = vm.CacheWebSites.ToList(); }
+                Dispatcher.BeginInvoke((Action)(() => sites.ForEach(AddSite)));
+            });
         }
 
         private void AddSite(WebSiteInfo site)
         {
-            Items.Add(CreateItem(site.SiteName, "/", site.Path, PathType.Site, PathType.Site, site));
+            Items.Add(CreateItem(site.SiteName, SiteKey(site), site.Path, PathType.Site, PathType.Site, site));
+        }
+
+        /// <summary>
+        /// 网站根节点的 Key
+        /// </summary>
+        protected virtual string SiteKey(WebSiteInfo site)
+        {
+            return site.Path;
+        }
+
+        /// <summary>
+        /// 下级节点的 Key（默认为完整路径）
+        /// </summary>
+        protected virtual string ChildKey(string path)
+        {
+            return path;
         }
 
         private TreeItemExt CreateItem(string name, string key, string path, int jType, int rootType, object tag)
@@ -138,14 +157,7 @@ namespace RenteVan.Controls
             item.SubItems.Clear();
             foreach (var file in files)
             {
-                string key = file.path;
-                if (item.RootType == PathType.Site)
-                {
-                    // Under a site the key is the address relative to the site root, e.g. /admin/login.asp.
-                    string root = (item.Tag as WebSiteInfo).Path.TrimEnd('\\', '/');
-                    key = file.path.Substring(root.Length).Replace('\\', '/');
-                }
-                item.SubItems.Add(CreateItem(file.name, key, file.path, file.is_dir ? PathType.Catalog : PathType.File, item.RootType, item.Tag));
+                item.SubItems.Add(CreateItem(file.name, ChildKey(file.path), file.path, file.is_dir ? PathType.Catalog : PathType.File, item.RootType, item.Tag));
             }
         }
 
@@ -167,11 +179,25 @@ namespace RenteVan.Controls
     /// </summary>
     public class JWebTreeView : JTreeView
     {
+        /// <summary>
+        /// 只列出该网站；此时节点的 Key 为相对网站根的地址（根为 /，文件如 /admin/login.asp）
+        /// </summary>
         public WebSiteInfo RootSite { get; set; }
 
         protected override void LoadRoots()
         {
             LoadSites(RootSite);
+        }
+
+        protected override string SiteKey(WebSiteInfo site)
+        {
+            return RootSite == null ? base.SiteKey(site) : "/";
+        }
+
+        protected override string ChildKey(string path)
+        {
+            if (RootSite == null) { return base.ChildKey(path); }
+            return path.Substring(RootSite.Path.TrimEnd('\\', '/').Length).Replace('\\', '/');
         }
     }
 

@@ -19,7 +19,7 @@ namespace RenteVan.Controls
 
         private string key;
         /// <summary>
-        /// 节点标识：站点下的节点为相对站点根的地址（如 /admin/login.asp），其余为完整路径
+        /// 节点标识：一般为完整路径；JWebTreeView 指定 RootSite 时为相对网站根的地址（如 /admin/login.asp）
         /// </summary>
         public string Key
         {
