@@ -1,4 +1,4 @@
-using ec;
+using static ec;
 using GalaSoft.MvvmLight.Command;
 using JRpc.AsveSecModelControl;
 using System;
@@ -271,7 +271,7 @@ namespace RenteVan.Web.AntiTamper.ViewModel
                 else
                 {
                     var site = editViewModel.SelectItem.Tag as WebSiteInfo;
-                    item.SiteHost = site.SiteName;
+                    item.SiteHost = site.Host;
                 }
                 bSame = false;
                 // When a group with the same host already exists, item becomes a throwaway copy
