@@ -43,6 +43,8 @@ namespace RenteVan.Web.Leech
             isInit = true;
             rule_leech_refer_ext_list.AddItem += new EventHandler<JListBoxEventArgs>(jListBox_AddItem);
             rule_leech_refer_ext_list.RemoveItem += new EventHandler<JListBoxEventArgs>(jListBox_RemoveItem);
+            rule_leech_session_ext_list.AddItem += new EventHandler<JListBoxEventArgs>(jListBox_AddItem);
+            rule_leech_session_ext_list.RemoveItem += new EventHandler<JListBoxEventArgs>(jListBox_RemoveItem);
             // The popup's IsOpen is bound to expander.IsExpanded, so collapsing the expander on
             // close keeps the two in step and lets the next click reopen it.
             popup.Closed +=new EventHandler((ae, ad)=>{

@@ -4,9 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using RenteVan.Web.Security.ViewModel;
 using RenteVan.Mvvm;
-using RenteVan.Mvvm.Common;
-using RenteVan.Mvvm.Messages;
-using RenteVan.Web.Security.Model;
 using RenteVan.Controls;
 
 namespace RenteVan.Web.Security

@@ -38,7 +38,7 @@ namespace RenteVan.Web.Leech.ViewModel
         private void MainViewModelEx(string machineId)
         {
             OnSetMachine(machineId);
-            xml_path = PublicResource.GetXmlPath(FunctionType.IISHost);
+            xml_path = PublicResource.GetXmlPath(FunctionType.Web_Flow_Leech);
             AddCommand = new RelayCommand<object>(AddItem);
             UpdtCommand = new RelayCommand<object>(UpdtItem);
             RemoveCommand = new RelayCommand<object>(RemoveItem, canExecute => canExecute != null);

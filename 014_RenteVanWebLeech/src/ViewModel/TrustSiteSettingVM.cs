@@ -162,12 +162,11 @@ namespace RenteVan.Web.Leech.ViewModel
             // that same name.
             if (SelectSite is null)
                 SelectSite = new WebSiteInfo();
-            // When the typed name differs from the selected site, both name and path are replaced
-            // by the typed text.
+            // When the typed name differs from the selected site, a new site with the typed text as
+            // name and path is used; the cached site is left as it is.
             if (SelectSite.SiteName != SelectValue)
             {
-                SelectSite.SiteName = SelectValue;
-                SelectSite.Path = SelectValue;
+                SelectSite = new WebSiteInfo() { SiteName = SelectValue, Path = SelectValue };
             }
             DialogResult = true;
         }

@@ -133,7 +133,7 @@ namespace RenteVan.Web.Redirect.ViewModel
         {
             base.OnSetMachine(machineId);
 
-            base.xml_path = PublicResource.GetXmlPath(FunctionType.RedirectUI);
+            base.xml_path = PublicResource.GetXmlPath(FunctionType.Web_Redirect);
 
 			this.AddCommand = new RelayCommand<object>(this.Add);
 
@@ -353,7 +353,7 @@ namespace RenteVan.Web.Redirect.ViewModel
             }
 
             viewModel.SiteItemSource = new ObservableCollection<WebSiteInfo>() { wsitem };
-            viewModel.SelectValue = viewModel.SiteItemSource[0].Host;
+            viewModel.SelectValue = viewModel.SiteItemSource[0].SiteName;
             viewModel.selectSite = viewModel.SiteItemSource[0];
 
             RenteVan.Mvvm.DialogHelper.ShowDialog(viewModel, new RuleEdit(), (dialogResult) =>

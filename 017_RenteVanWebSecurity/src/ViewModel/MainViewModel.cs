@@ -141,7 +141,7 @@ namespace RenteVan.Web.Security.ViewModel
             ShowMask = true;
             OnSetMachine(machineId);
 
-            xml_path = PublicResource.GetXmlPath(FunctionType.web_security);
+            xml_path = PublicResource.GetXmlPath(FunctionType.Web_Security);
             AddCommand = new RelayCommand<object>(Add);
             EditCommand = new RelayCommand<object>(Edit, (e) =>
             {
@@ -373,8 +373,8 @@ namespace RenteVan.Web.Security.ViewModel
         void SelectionChanged(object param)
         {
             // Only an object whose runtime type is exactly XmlElement counts as a selection; a
-            // derived type or any other object clears it. A null parameter throws.
-            if (param.GetType().Name != "XmlElement")
+            // derived type, any other object or null clears it.
+            if (param == null || param.GetType().Name != "XmlElement")
             {
                 ListViewSelectItem = null;
             }
