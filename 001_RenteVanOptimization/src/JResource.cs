@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices.ComTypes;
 using System.IO.Compression;
-using RenteVan.Optimization.Model;
 using RenteVan.Optimization.ViewModel;
 using RenteVan.Mvvm;
 using System.Windows;

@@ -1,4 +1,3 @@
-using RenteVan.Optimization.Model;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

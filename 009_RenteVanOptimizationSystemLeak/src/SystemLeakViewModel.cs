@@ -336,7 +336,7 @@ namespace RenteVan.Optimization.SystemLeak
         {
             base.OnSetMachine(machineId);
             FuncMeunViewModel tmp_vm = FuncMeunViewModel.CreateInstance(base.ServerKey);
-            tmp_func_menu = tmp_vm.GetMeun(FunctionType.VUL_SCAN);
+            tmp_func_menu = tmp_vm.GetMeun(FunctionType.Opt_ServerLeak);
             tmp_filter_vm = ServerFilterViewModel.CreateInstance(base.ServerKey);
             UIMessage = tmp_func_menu.FuncDesc;
             ScanCommand = new RelayCommand(new Action(BeginScan));

@@ -159,7 +159,7 @@ namespace RenteVan.Optimization.ViewModel
             OptInfo = new OptimizationState();
             // Idle text for the progress area is the function description from the menu; the scan
             // and one-click-fix end handlers put it back the same way.
-            OptInfo.ShowMsg = this.tmp_meun_vm.GetMeun(RenteVan.Mvvm.FunctionType.系统优化).FuncDesc;
+            OptInfo.ShowMsg = this.tmp_meun_vm.GetMeun(RenteVan.Mvvm.FunctionType.Opt_System).FuncDesc;
             TreeSource = new ObservableCollection<SystemOptimizeItem>();
             CreateInitSource();
         }
@@ -280,7 +280,7 @@ namespace RenteVan.Optimization.ViewModel
             // registry listing ends.
             opt_opt.call_get_optimize_num_async(hids, null);
         }
-        private void sys_opt_get_optimize_num(UInt32 optimize_num, HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_get_optimize_num(UInt32 optimize_num, ECR ec, object user_param)
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -289,7 +289,7 @@ namespace RenteVan.Optimization.ViewModel
                 OptInfo.ProgressMaxValue = optimize_num;
             }));
         }
-        private void sys_opt_get_optimize_num_end(HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_get_optimize_num_end(ECR ec, object user_param)
         {
             sys_opt_call_ls();
         }
@@ -477,7 +477,7 @@ namespace RenteVan.Optimization.ViewModel
                 ShowMask = true;
                 // A new Optimize_Option is made for each action, so this handler only ever gets
                 // the end event for this one call.
-                SysOpt.ignore_other_end+=new JRpc.ignore_other_end_delegate((HRPCSERVER_LIB.ECR ec, object user_param) =>
+                SysOpt.ignore_other_end+=new JRpc.ignore_other_end_delegate((ECR ec, object user_param) =>
                 {
                     ShowMask = false;
                     if (!ec)
@@ -501,7 +501,7 @@ namespace RenteVan.Optimization.ViewModel
             else if (item.SysType == SystemOptimizeType.SystemOptimize_Service)//服务优化
             {
                 ShowMask = true;
-                SysOpt.ignore_service_end+=new JRpc.ignore_service_end_delegate((HRPCSERVER_LIB.ECR ec, object user_param) =>
+                SysOpt.ignore_service_end+=new JRpc.ignore_service_end_delegate((ECR ec, object user_param) =>
                 {                     
                     ShowMask = false;
                     if (!ec)
@@ -521,7 +521,7 @@ namespace RenteVan.Optimization.ViewModel
             else if (item.SysType == SystemOptimizeType.SystemOptimize_Register)//注册表优化
             {
                 ShowMask = true;
-                SysOpt.ignore_reg_end+=new JRpc.ignore_reg_end_delegate((HRPCSERVER_LIB.ECR ec, object user_param) =>
+                SysOpt.ignore_reg_end+=new JRpc.ignore_reg_end_delegate((ECR ec, object user_param) =>
                  {
                      ShowMask = false;
                      if (!ec)
@@ -553,7 +553,7 @@ namespace RenteVan.Optimization.ViewModel
                 ShowMask = true;
                 // As with ignore, the item moves to the fixed list only after the server reports
                 // success; if the call fails the item stays open and the mask is just removed.
-                SysOpt.optimize_other_end += new JRpc.optimize_other_end_delegate((HRPCSERVER_LIB.ECR ec, object user_param) =>
+                SysOpt.optimize_other_end += new JRpc.optimize_other_end_delegate((ECR ec, object user_param) =>
                 {
                     ShowMask = false;
                     if (!ec)
@@ -573,7 +573,7 @@ namespace RenteVan.Optimization.ViewModel
             else if (item.SysType == SystemOptimizeType.SystemOptimize_Register) //注册表优化
             {
                 ShowMask = true;
-                SysOpt.optimize_reg_end += new JRpc.optimize_reg_end_delegate((HRPCSERVER_LIB.ECR ec, object user_param) =>
+                SysOpt.optimize_reg_end += new JRpc.optimize_reg_end_delegate((ECR ec, object user_param) =>
                 {
                     ShowMask = false;
                     if (!ec)
@@ -593,7 +593,7 @@ namespace RenteVan.Optimization.ViewModel
             else if (item.SysType == SystemOptimizeType.SystemOptimize_Service) //服务优化
             {
                 ShowMask = true;                
-                SysOpt.optimize_service_end += new JRpc.optimize_service_end_delegate((HRPCSERVER_LIB.ECR ec, object user_param) =>
+                SysOpt.optimize_service_end += new JRpc.optimize_service_end_delegate((ECR ec, object user_param) =>
                  {
                      ShowMask = false;
                      if (!ec)
@@ -637,13 +637,13 @@ namespace RenteVan.Optimization.ViewModel
             // stage ends. An empty stage calls its own end handler directly with a zero ECR, so
             // the chain still advances.
             var lstOption = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Option).FirstOrDefault().SubItems.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Option).ToList();
-            if (lstOption == null || lstOption.Count == 0) { opt_optimize_other_end(new HRPCSERVER_LIB.ECR(0u), null); return; }
+            if (lstOption == null || lstOption.Count == 0) { opt_optimize_other_end(new ECR(0u), null); return; }
             var opt_opt = new JRpc.Optimize_Option();
             opt_opt.optimize_other += new JRpc.optimize_other_delegate(opt_optimize_other);
             opt_opt.optimize_other_end += new JRpc.optimize_other_end_delegate(opt_optimize_other_end);
             opt_opt.call_optimize_other_async(hids, lstOption.Select(A => (UInt32)Convert.ToInt32(A.Key)).ToArray(), null);
         }
-        private void opt_optimize_other(UInt32[] oids, HRPCSERVER_LIB.ECR ec, object user_param)
+        private void opt_optimize_other(UInt32[] oids, ECR ec, object user_param)
         {
             if (oids == null || oids.Length == 0) { return; }
             // Keys are compared as strings, so the returned ids are turned into decimal strings to
@@ -667,7 +667,7 @@ namespace RenteVan.Optimization.ViewModel
                 });
             }));
         }
-        private void opt_optimize_other_end(HRPCSERVER_LIB.ECR ec, object user_param)
+        private void opt_optimize_other_end(ECR ec, object user_param)
         {
             OptService();
         }
@@ -677,13 +677,13 @@ namespace RenteVan.Optimization.ViewModel
         private void OptService()
         {
             var lst = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Service).FirstOrDefault().SubItems.ToList();
-            if (lst == null || lst.Count == 0) { sys_opt_asyn_optimize_service_end(new HRPCSERVER_LIB.ECR(0u), null); return; }
+            if (lst == null || lst.Count == 0) { sys_opt_asyn_optimize_service_end(new ECR(0u), null); return; }
             var opt_opt = new JRpc.Optimize_Option();
             opt_opt.optimize_service += new JRpc.optimize_service_delegate(sys_opt_asyn_optimize_service);
             opt_opt.optimize_service_end += new JRpc.optimize_service_end_delegate(sys_opt_asyn_optimize_service_end);
             opt_opt.call_optimize_service_async(hids, lst.Select(A => (UInt32)Convert.ToInt32(A.Key)).ToArray(), null);
         }
-        private void sys_opt_asyn_optimize_service(UInt32[] oids, HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_asyn_optimize_service(UInt32[] oids, ECR ec, object user_param)
         {
             if (oids == null || oids.Length == 0) { return; }
             var lstItem = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Service).FirstOrDefault().SubItems.ToList()
@@ -699,7 +699,7 @@ namespace RenteVan.Optimization.ViewModel
                 });
             }));
         }
-        private void sys_opt_asyn_optimize_service_end(HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_asyn_optimize_service_end(ECR ec, object user_param)
         {
             OptRegister();
         }
@@ -712,13 +712,13 @@ namespace RenteVan.Optimization.ViewModel
             // non-service item, registry included, under the SystemOptimize_Option node.
             var lst = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Option).FirstOrDefault().SubItems
                 .Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Register).ToList();
-            if (lst == null || lst.Count == 0) { sys_opt_asyn_optimize_reg_end(new HRPCSERVER_LIB.ECR(0u), null); return; }
+            if (lst == null || lst.Count == 0) { sys_opt_asyn_optimize_reg_end(new ECR(0u), null); return; }
             var opt_opt = new JRpc.Optimize_Option();
             opt_opt.optimize_reg += new JRpc.optimize_reg_delegate(sys_opt_asyn_optimize_reg);
             opt_opt.optimize_reg_end += new JRpc.optimize_reg_end_delegate(sys_opt_asyn_optimize_reg_end);
             opt_opt.call_optimize_reg_async(hids, lst.Select(A => (UInt32)Convert.ToInt32(A.Key)).ToArray(), null);
         }
-        private void sys_opt_asyn_optimize_reg(UInt32[] oids, HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_asyn_optimize_reg(UInt32[] oids, ECR ec, object user_param)
         {
             if (oids == null || oids.Length == 0) { return; }
 
@@ -735,11 +735,11 @@ namespace RenteVan.Optimization.ViewModel
                 });
             }));
         }
-        private void sys_opt_asyn_optimize_reg_end(HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_asyn_optimize_reg_end(ECR ec, object user_param)
         {
             // ProgressValue is forced to the maximum here, so the bar reads full even if the
             // batches did not account for every item.
-            OptInfo.ShowMsg = tmp_meun_vm.GetMeun(RenteVan.Mvvm.FunctionType.系统优化).FuncDesc;
+            OptInfo.ShowMsg = tmp_meun_vm.GetMeun(RenteVan.Mvvm.FunctionType.Opt_System).FuncDesc;
             OptInfo.ProgressValue = OptInfo.ProgressMaxValue;
             State = 2;//设置成优化完成
         }
@@ -754,7 +754,7 @@ namespace RenteVan.Optimization.ViewModel
             opt_opt.ls_other_end += new JRpc.ls_other_end_delegate(sys_opt_ls_other_end);
             opt_opt.call_ls_other_async(hids, null);
         }
-        private void sys_opt_ls_other(JRpc.SystemOptimize_Item[] so, HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_ls_other(JRpc.SystemOptimize_Item[] so, ECR ec, object user_param)
         {
             // An empty or null batch adds nothing; each item is added on the dispatcher, one
             // queued action per item, so the UI stays in scan order.
@@ -772,7 +772,7 @@ namespace RenteVan.Optimization.ViewModel
                 }));
             });
         }
-        private void sys_opt_ls_other_end(HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_ls_other_end(ECR ec, object user_param)
         {
             sys_srv_call_ls();
         }
@@ -784,7 +784,7 @@ namespace RenteVan.Optimization.ViewModel
             opt_opt.ls_service_end += new JRpc.ls_service_end_delegate(sys_opt_ls_service_end);
             opt_opt.call_ls_service_async(hids, null);
         }
-        private void sys_opt_ls_service(JRpc.SystemOptimize_Item[] so, HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_ls_service(JRpc.SystemOptimize_Item[] so, ECR ec, object user_param)
         {
             if (so == null || so.Length <= 0) { return; }
             so.ToList().ForEach(A =>
@@ -797,7 +797,7 @@ namespace RenteVan.Optimization.ViewModel
                 }));
             });
         }
-        private void sys_opt_ls_service_end(HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_ls_service_end(ECR ec, object user_param)
         {
             sys_reg_call_ls();
         }
@@ -808,7 +808,7 @@ namespace RenteVan.Optimization.ViewModel
             opt_opt.ls_reg_end += new JRpc.ls_reg_end_delegate(sys_opt_ls_reg_end);
             opt_opt.call_ls_reg_async(hids, null);
         }
-        private void sys_opt_ls_reg(JRpc.SystemOptimize_Item[] so, HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_ls_reg(JRpc.SystemOptimize_Item[] so, ECR ec, object user_param)
         {
             if (so == null || so.Length <= 0) { return; }
             so.ToList().ForEach(A =>
@@ -825,9 +825,9 @@ namespace RenteVan.Optimization.ViewModel
         /// When the registry listing ends, the whole scan is done; the description text comes back
         /// and State 2 shows the results.
         /// </summary>
-        private void sys_opt_ls_reg_end(HRPCSERVER_LIB.ECR ec, object user_param)
+        private void sys_opt_ls_reg_end(ECR ec, object user_param)
         {
-            OptInfo.ShowMsg = tmp_meun_vm.GetMeun(RenteVan.Mvvm.FunctionType.系统优化).FuncDesc;
+            OptInfo.ShowMsg = tmp_meun_vm.GetMeun(RenteVan.Mvvm.FunctionType.Opt_System).FuncDesc;
             State = 2;//设置成优化完成
         }
         #endregion

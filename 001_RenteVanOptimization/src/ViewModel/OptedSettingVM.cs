@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Collections.ObjectModel;
-using RenteVan.Optimization.Model;
 using RenteVan.Mvvm;
 using System.Windows.Controls;
 using JRpc.Optimize_Option;
@@ -96,7 +95,7 @@ namespace RenteVan.Optimization.ViewModel
                         if (pass64 != null)
                         {
                             var result = MessageBox.Show(PublicResource.GetBaseWindow(ViewSource), "还原该项需要先取消最小密码长度,是否立即取消?", System.Windows.MessageBoxButton.OKCancel, "", "");
-                            if (result == System.Windows.MessageBoxResult.OK)
+                            if (result != System.Windows.MessageBoxResult.OK)
                             {
                                 return;
                             }
