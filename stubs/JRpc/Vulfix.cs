@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace JRpc.Vulfix
@@ -96,6 +97,7 @@ namespace JRpc.Vulfix
         {
             Agent.Reply(() =>
             {
+                Thread.Sleep(500);
                 lock (Agent.Sync)
                 {
                     State(hids)["engine"] = ScanningEnd;
@@ -204,8 +206,10 @@ namespace JRpc.Vulfix
             });
         }
 
+        /// <summary>Records and reports one step; each takes a moment, as a download or install would.</summary>
         void Step(string[] hids, uint id, uint step, ulong param1, object user_param)
         {
+            Thread.Sleep(200);
             lock (Agent.Sync)
             {
                 JObject s = State(hids);
