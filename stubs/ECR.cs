@@ -1,6 +1,6 @@
 // Stand-in for the agent RPC library's result type (ECR): an error code, 0 meaning success.
 // Not the real library; see README.md (stubs/).
-public struct ECR
+public sealed class ECR
 {
     public const uint OK = 0;
 
@@ -19,7 +19,7 @@ public struct ECR
         return ec.Texts.TryGetValue(Code, out text) ? text : "error " + Code;
     }
 
-    public static implicit operator bool(ECR r) => r.Succeeded;
+    public static implicit operator bool(ECR r) => r != null && r.Succeeded;
     public static implicit operator ECR(uint code) => new ECR(code);
 
     public override bool Equals(object obj)

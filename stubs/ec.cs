@@ -13,6 +13,7 @@ public static partial class ec
         return new ECR(code);
     }
 
+    public static readonly ECR S_OK = Define(ECR.OK, "success");
     public static readonly ECR E_FAILED = Define(1, "operation failed");
     public static readonly ECR E_LOGIN_FAILED = Define(2, "user name or password is wrong");
     public static readonly ECR E_NOT_FOUND = Define(3, "item not found");

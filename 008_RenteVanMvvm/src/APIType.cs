@@ -19,5 +19,6 @@ namespace RenteVan.Mvvm
         user_wlcountbyhour,           // 按小时统计/web攻击及流量下降
         user_listmhattackmost,        // 主机受攻击最多的列表
         user_wlallcount,              // （客户端）首页统计
+        UploadImage,                  // 上传图片（服务端接口）
     }
 }

@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.ComponentModel;
-using RenteVan.Mvvm.Message;
 using System.Timers;
 using IO = System.IO;
 using System.Windows.Media.Effects;
@@ -264,10 +263,10 @@ namespace RenteVan.Mvvm
         }
 
         /// <summary>
-        /// The default icon is built at field initialisation, but InitializeEvent replaces it with
+        /// No icon image is shipped, so none is set here; InitializeEvent sets
         /// PublicResource.DefaultTitleICO on Loaded.
         /// </summary>
-        private ImageSource titleICO = new BitmapImage(new Uri("/RenteVan;component/Image/云锁.png", UriKind.Relative));
+        private ImageSource titleICO = null;
         public ImageSource TitleICO
         {
             get
@@ -337,10 +336,10 @@ namespace RenteVan.Mvvm
             // Title is cleared on every load, so a title set before Loaded does not survive;
             // subclasses must set it afterwards.
             Title = string.Empty;
-            // Assigning Width and Height to themselves runs the hiding setters, which pin the Min
-            // and Max limits.
-            Width = Width;
-            Height = Height;
+            // Assigning the laid-out size runs the hiding setters, which pin the Min and Max
+            // limits (Width is NaN for a SizeToContent dialog).
+            Width = ActualWidth;
+            Height = ActualHeight;
 
             // Unlike the setters, these casts assume every part exists; a template without one of
             // these names throws here.

@@ -167,7 +167,7 @@ namespace RenteVan.Mvvm
             MachineInfo server = machineId.GetServer();
             if (server == null)
                 return uis;
-            if (server.ServerOS == OSType.eOS_WINDOWS)
+            if (server.ServerOS == OSType.ePLANTFORM_WINDOWS)
             {
                 WinSysInfoUser win_server = new WinSysInfoUser();
                 // The Windows call appends straight into uis, after the placeholder.
@@ -189,6 +189,23 @@ namespace RenteVan.Mvvm
                         }));
             }
             return uis;
+        }
+
+        /// <summary>
+        /// 客户端版本（程序集版本）
+        /// </summary>
+        public static string GetClientVer()
+        {
+            var assembly = System.Reflection.Assembly.GetEntryAssembly() ?? typeof(CommonResource).Assembly;
+            return assembly.GetName().Version.ToString();
+        }
+
+        /// <summary>
+        /// 客户端升级地址（config.xml 中 client_update_url）
+        /// </summary>
+        public static string GetClientUpdtUrl()
+        {
+            return PublicResource.ReadConfigVar("client_update_url");
         }
 
         private static string JFirstActivePath = PublicResource.GetCurrentDirectory() + "\\config\\firstactive.xml";
@@ -270,7 +287,7 @@ namespace RenteVan.Mvvm
                 server = machineId.GetServer();
             if (server == null)
                 return para;
-            if (server.ServerOS == OSType.eOS_WINDOWS)
+            if (server.ServerOS == OSType.ePLANTFORM_WINDOWS)
             {
                 para = para.Replace("/", "\\");
                 para = para.Replace("\\\\", "\\");
@@ -527,7 +544,7 @@ namespace RenteVan.Mvvm
             WebSiteViewModel.Remove(machineId);
             XmlDocumentViewModel.Remove(machineId);
 
-            ViewModelFactory.ClearViewModel(machineId: machineId);
+            ViewModelFactory.ClearViewModel(null, machineId);
         }
         #endregion
     }

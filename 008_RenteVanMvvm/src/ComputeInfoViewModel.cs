@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using XCloudIni;
 
 namespace RenteVan.Mvvm
 {
@@ -197,7 +196,7 @@ namespace RenteVan.Mvvm
 
                 // The whole view model, machineId included, is encrypted and written back, so the
                 // next start shows these values before the RPC answers.
-                tmp_machine_info = JsonHelper.Encrypt<ComputeInfoViewModel>(this);
+                tmp_machine_info = JsonHelper.Encrypt(this);
                 FileOperate.Save(tmp_path, tmp_machine_info);
             };
             tmp_serv_bi.call_get_system_base_info_async(tmp_server.hids);

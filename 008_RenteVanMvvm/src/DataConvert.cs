@@ -48,15 +48,7 @@ namespace RenteVan.Mvvm
 
         public string ConvertToKmgtpe(double input_bytes)
         {
-            if (input_bytes == 0)
-                return "0";
-            Int64 bytes = (Int64)input_bytes;
-            if (bytes < 1024)
-            { return bytes + " B"; }
-            // Unit index from log base 1024, e.g. 1536 bytes gives place 1, shown as "1.5 KB".
-            // Values of 1024^7 or more run past "KMGTPE".
-            int place = (int)(Math.Log(bytes) / Math.Log(1024));
-            return String.Format("{0:F1} {1}B", bytes / Math.Pow(1024, place), "KMGTPE"[place - 1]);
+            return PublicResource.ConvertToKmgtpe((Int64)input_bytes);
         }
     }
 }

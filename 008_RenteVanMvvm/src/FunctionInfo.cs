@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Media;
-using JRpc.FolderFilter;
 using JRpc;
 
 namespace RenteVan.Mvvm

@@ -67,6 +67,12 @@ namespace RenteVan.Mvvm
         OnServerOffLine,    // 服务器下线
         OnServerUpdtNotify, // 服务器升级通知
         Other,              // 其它功能
+        KeyStatus,          // Linux: root public-key login
+        RootInvade,         // Linux: root password login
+        FileMonitor,        // Linux: hidden files
+        SshEnhance,         // Linux: SSH port
+        SshTimeout,         // Linux: SSH timeout
+        SystemReinfo,       // Linux: idle timeout
         /// <summary>
         /// None is last, not 0, so a default FunctionType is HomePage.
         /// </summary>

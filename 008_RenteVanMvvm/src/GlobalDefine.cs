@@ -29,6 +29,13 @@ namespace RenteVan.Mvvm
         /// </summary>
         eCheckSafe = 120,           // 安全检测
         eCheckIgnore,               // 关闭检测
+        // Linux checks the home page (004) names; on Linux 108, 112 and 113 carry these.
+        SysSSHPort = 108,           // SSH port
+        SysRootLoginPwd = 112,      // root login by password
+        SysRootLoginPublicKey = 113,// root login by public key
+        SysHideFilesAndFiles = 118, // hidden files
+        SysSSHTimeout = 119,        // SSH session timeout
+        SysIdleTimeout = 122,       // idle session timeout
     }
 
     /// <summary>
@@ -202,5 +209,34 @@ namespace RenteVan.Mvvm
         CD_NEED_MORE_DATA_IMAGE,                // 验证码
         CD_NEED_MORE_DATA_MAC,                  // Mac地址
         CD_NEED_MORE_DATA_PASSWORD              // 密码不正确
+    }
+    /// <summary>
+    /// 主窗体类型（CommonResource.MainWindowType 的取值）
+    /// </summary>
+    public enum MainWindowType
+    {
+        ServerGroup = 0,    // 服务器端主窗体
+        Server = 1,         // 单台服务器登录
+        MultiUser = 2,      // 云账号多服务器
+        MultiUserGroup = 3, // 云账号服务器分组
+    }
+
+    /// <summary>
+    /// 巡检状态（MachineInfo.scanScore 的特殊值）
+    /// </summary>
+    public enum eSCAN_STATUS
+    {
+        ON_SCANING = -3,    // 正在巡检
+        NOT_SCAN = -2,      // 未巡检
+        FAILURE_SCAN = -1,  // 巡检中断
+    }
+
+    /// <summary>
+    /// 服务器在线状态（MachineInfo.onlineStatus）
+    /// </summary>
+    public enum eSERVER_STATUS
+    {
+        OFF_LINE = 0,
+        ON_LINE = 1,
     }
 }

@@ -48,6 +48,13 @@ namespace RenteVan.Mvvm
                 if (this.DataContext is DialogViewModel)
                 {
                     this.Title = (this.DataContext as DialogViewModel).DlgTitle;
+                    DialogViewModel vm = this.DataContext as DialogViewModel;
+                    // The dialog closes with the result its view model sets.
+                    vm.PropertyChanged += (d, v) =>
+                    {
+                        if (v.PropertyName == "DialogResult")
+                            this.Dispatcher.BeginInvoke(new Action(() => { this.DialogResult = vm.DialogResult; }));
+                    };
                 }
             }
         }
@@ -89,6 +96,14 @@ namespace RenteVan.Mvvm
             }
             this.Top = lacationTop;
             this.Left = lacationLeft;
+        }
+
+        /// <summary>
+        /// The close button closes only this dialog.
+        /// </summary>
+        protected override void OnBaseCloseing()
+        {
+            this.Close();
         }
 
         public String DialogKey { get; private set; }//每个对话框都有一个唯一的Key值，用于响应对话框消息

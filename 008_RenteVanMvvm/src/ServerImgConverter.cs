@@ -18,7 +18,7 @@ namespace RenteVan.Mvvm
                 {
                     // A value that is not a boxed int throws and falls back to the generic PC
                     // icon.
-                    if ((OSType)(int)value == OSType.ePLANTFORM_WIN)
+                    if ((OSType)(int)value == OSType.ePLANTFORM_WINDOWS)
                         return "pack://application:,,,/Image/Controls/os_windows.png";
                     else if ((OSType)(int)value == OSType.ePLANTFORM_LINUX)
                         return "pack://application:,,,/Image/Controls/os_linux.png";

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using XServer;
-using XServer.ClusterControl;
 
 namespace RenteVan.Mvvm
 {
@@ -150,7 +148,7 @@ namespace RenteVan.Mvvm
                 return;
 
             //IIS
-            if (!string.IsNullOrEmpty(checkModel.IISVersion) && tmp_server.ServerOS == RenteVanOSType.WINDOWS)
+            if (!string.IsNullOrEmpty(checkModel.IISVersion) && tmp_server.ServerOS == OSType.ePLANTFORM_WINDOWS)
                 GetIISWebSites(tmp_server);
 
             //Apache

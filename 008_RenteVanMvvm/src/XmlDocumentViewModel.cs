@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using JRpc.DataTransfer;
 using JRpc.FileTransferSeal;
-using rpc_cls.Win;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -296,30 +296,7 @@ namespace RenteVan.Mvvm
             if (!string.IsNullOrEmpty(OKContent)) { msg.btnOK.Content = OKContent; }
             if (!string.IsNullOrEmpty(CancelContent)) { msg.btnCancel.Content = CancelContent; }
 
-            //设置窗口图片
-            if (icon == MessageBoxImage.Hand)
-                msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/error48.png", UriKind.Absolute));
-            else if (icon == MessageBoxImage.Question)
-                msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/question48.png", UriKind.Absolute));
-            else if (icon == MessageBoxImage.Exclamation)
-                msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/warning48.png", UriKind.Absolute));
-            else if (icon != MessageBoxImage.None)
-                msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/information48.png", UriKind.Absolute));
-
-            // Without an icon the picture follows the buttons: information for OK alone and
-            // question for every other set. Error, Stop and Hand share one enum value, as do
-            // Warning and Exclamation, so the checks above also cover those aliases.
-            if (icon == MessageBoxImage.None)
-            {
-                if (button == MessageBoxButton.OK)
-                {
-                    msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/information48.png", UriKind.Absolute));
-                }
-                else
-                {
-                    msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/question48.png", UriKind.Absolute));
-                }
-            }
+            // The state pictures (image/Controls/*48.png) are not shipped, so imgState stays blank.
 
             //显示窗口
             msg.ShowDialog();
@@ -360,9 +337,9 @@ namespace RenteVan.Mvvm
             }
             else
             {
-                // A null result becomes Cancel only for YesNoCancel. Every other button set falls
-                // through to None.
-                if (button == MessageBoxButton.YesNoCancel)
+                // Cancel, the close button and Esc leave a null result, which is Cancel for the
+                // OK/Cancel and Yes/No/Cancel sets.
+                if (button == MessageBoxButton.YesNoCancel || button == MessageBoxButton.OKCancel)
                 {
                     return MessageBoxResult.Cancel;
                 }

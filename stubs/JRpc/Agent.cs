@@ -4,6 +4,7 @@
 // see README.md (stubs/).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -88,10 +89,24 @@ namespace JRpc
             }
         }
 
-        /// <summary>Answers on a worker thread, as a reply from the network would arrive; the answer locks Sync itself.</summary>
+        /// <summary>
+        /// Answers on a worker thread, as a reply from the network would arrive; the answer locks
+        /// Sync itself. An exception thrown by a client's handler is logged, as the RPC library's
+        /// reply thread would, and does not end the process.
+        /// </summary>
         public static void Reply(Action answer)
         {
-            ThreadPool.QueueUserWorkItem(_ => answer());
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                try
+                {
+                    answer();
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("reply handler failed: " + ex);
+                }
+            });
         }
     }
 }
