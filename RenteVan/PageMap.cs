@@ -13,6 +13,8 @@ namespace RenteVan
         {
             switch (type)
             {
+                case FunctionType.Opt_System: return new RenteVan.Optimization.OptimizationUI();
+                case FunctionType.Opt_ServerLeak: return new RenteVan.Optimization.SystemLeak.SystemLeakUI();
                 default:
                     return null;
             }
