@@ -27,33 +27,33 @@ namespace JRpc.Vulfix
     public delegate void getCurrentState_delegate(EngineState state, uint[] repairedVuls, uint[] repairedVulsState, uint reserve, string reserve1, ECR ec, object user_param);
     public delegate void getCurrentState_end_delegate(ECR ec, object user_param);
 
-    /// <summary>A patch the server lacks (or has ignored or shielded).</summary>
+    /// <summary>A patch the server lacks (or has ignored or shielded); properties, as the views bind them.</summary>
     public class SysVul
     {
-        public uint nID;
-        public string strName;
-        public string strDescription;
-        public string strPubdate;
-        public uint nPatchSize;
-        public int nWarnLevel;
-        public string strWebPage;
-        public string strDownUrl;
+        public uint nID { get; set; }
+        public string strName { get; set; }
+        public string strDescription { get; set; }
+        public string strPubdate { get; set; }
+        public uint nPatchSize { get; set; }
+        public int nWarnLevel { get; set; }
+        public string strWebPage { get; set; }
+        public string strDownUrl { get; set; }
     }
 
     public class InstalledVul
     {
-        public uint nID;
-        public string strName;
-        public string strWebPage;
-        public string strInstallDate;
+        public uint nID { get; set; }
+        public string strName { get; set; }
+        public string strWebPage { get; set; }
+        public string strInstallDate { get; set; }
     }
 
     /// <summary>A patch superseded by another (nKBID2).</summary>
     public class ReplacedVul
     {
-        public uint nKBID;
-        public uint nKBID2;
-        public string strPubdate;
+        public uint nKBID { get; set; }
+        public uint nKBID2 { get; set; }
+        public string strPubdate { get; set; }
     }
 
     /// <summary>Progress of one patch's repair.</summary>
