@@ -15,6 +15,7 @@ namespace RenteVan
             {
                 case FunctionType.Opt_System: return new RenteVan.Optimization.OptimizationUI();
                 case FunctionType.Opt_ServerLeak: return new RenteVan.Optimization.SystemLeak.SystemLeakUI();
+                case FunctionType.Web_Fileup: return new RenteVan.Web.Fileup.FileupUI();
                 default:
                     return null;
             }

@@ -42,15 +42,21 @@ namespace JRpc.AsveSecModelControl
             return ECR.OK;
         }
 
+        /// <summary>Sets a zone's switch; refused while the host has no protected zones (driver not set up).</summary>
         public void call_set_zone_enabled_async(string[] hids, uint zone, bool enabled, object user_param = null)
         {
             Agent.Reply(() =>
             {
+                ECR ecr = ec.E_FAILED;
                 lock (Agent.Sync)
                 {
-                    Agent.Section<JObject>(hids, "web_zone_enabled")[zone.ToString()] = enabled;
+                    if (Agent.Section<JArray>(hids, "zones").Count > 0)
+                    {
+                        Agent.Section<JObject>(hids, "web_zone_enabled")[zone.ToString()] = enabled;
+                        ecr = ECR.OK;
+                    }
                 }
-                set_zone_enabled_end?.Invoke(ECR.OK, user_param);
+                set_zone_enabled_end?.Invoke(ecr, user_param);
             });
         }
 
