@@ -278,7 +278,8 @@ namespace RenteVan.MonitorSystem.ViewModel
                 GetCPUConfig();
             }
 
-            if (LastConfig == null || CPUConfig == null)
+            // A page closed before its config was read has nothing to save.
+            if (LastConfig == null || CPUConfig == null || !HasAlreadyGetData)
             {
                 return;
             }

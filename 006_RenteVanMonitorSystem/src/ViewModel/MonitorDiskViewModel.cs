@@ -79,11 +79,12 @@ namespace RenteVan.MonitorSystem.ViewModel
             SelectionCommand = new RelayCommand<object>(SelectionChanged);
             SaveStateCommand = new RelayCommand<object>(SaveStateConfig);
             PowerDateBinding = new System.Windows.Data.Binding();
-            PowerDateBinding.Source = this;
+            PowerDateBinding.Source = ViewModelFactory.GetViewModel(typeof(MonitorSystemViewModel), ServerKey);
             PowerDateBinding.Path = new PropertyPath("PowerState");
 
             // Starts the 6-second timer that sends edited thresholds. It runs from construction
-            // on, separately from the save commands.
+            // on, separately from the save commands, on an empty list until WindowLoad fills one.
+            DiskList = new ObservableCollection<Disk>();
             SaveAlarmConfig(null);
 
         }

@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using RenteVan.Mvvm;
-using RenteVan.UI.CommonData;
 using JRpc.SystemResourcesAnomalyDetection;
 using JRpc;
 
@@ -116,7 +115,8 @@ namespace RenteVan.MonitorSystem.ViewModel
             {
                 this.GetMemoryConfig();
             }
-            if (LastConfig == null || MemoryConfig == null)
+            // A page closed before its config was read has nothing to save.
+            if (LastConfig == null || MemoryConfig == null || !HasAlreadyGetData)
                 return;
             // para is the show-mask flag. It must be null or text that parses as a bool, otherwise
             // bool.Parse throws.

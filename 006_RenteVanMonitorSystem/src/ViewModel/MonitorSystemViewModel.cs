@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RenteVan.Mvvm;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using RenteVan.Lock.Controls;
 
 
 using System.Windows;
@@ -11,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using JRpc.SystemResourcesAnomalyDetection;
-using JRpc.SystemResourcesAnomalyDetection.Recovery;
 
 
 using RenteVan.Controls;
