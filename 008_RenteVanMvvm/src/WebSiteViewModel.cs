@@ -78,10 +78,6 @@ namespace RenteVan.Mvvm
             if (result == null)
             {
                 result = new WebSiteViewModel(tmp_server);
-                // The constructor may already have started AsyncGetWebSites on another thread, and
-                // this line swaps in a fresh list after that has begun, so the first load can fill
-                // a list that later gets replaced.
-                result.CacheWebSites = new List<WebSiteInfo>();
                 CacheInstance.Add(result);
             }
 
