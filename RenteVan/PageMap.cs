@@ -16,6 +16,8 @@ namespace RenteVan
                 case FunctionType.Opt_System: return new RenteVan.Optimization.OptimizationUI();
                 case FunctionType.Opt_ServerLeak: return new RenteVan.Optimization.SystemLeak.SystemLeakUI();
                 case FunctionType.Web_Fileup: return new RenteVan.Web.Fileup.FileupUI();
+                case FunctionType.Web_AntiTamper: return new RenteVan.Web.AntiTamper.AntiTamperUI();
+                case FunctionType.HomePage: return new RenteVan.HomePage.HomePageUI();
                 default:
                     return null;
             }
