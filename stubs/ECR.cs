@@ -11,6 +11,9 @@ public sealed class ECR
         Code = code;
     }
 
+    /// <summary>The library's form with a flag (004 passes true); the stand-in keeps only the code.</summary>
+    public ECR(uint code, bool flag) : this(code) { }
+
     public bool Succeeded => Code == OK;
 
     public string Desc()

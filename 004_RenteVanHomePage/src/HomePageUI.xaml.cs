@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GalaSoft.MvvmLight.Messaging;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -25,8 +26,27 @@ namespace RenteVan.HomePage
                 SetUIContent();
             };
             this.DataContext = tmp_home_vm;
+            // The view model asks for its mask through the messenger; the pages' JMask shows it.
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.ScanShowMask.ToString(), OnShowMask);
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.ScanRemoveMask.ToString(), OnRemoveMask);
             SetUIContent();
 
+        }
+
+        void OnShowMask(NotificationMessage notify)
+        {
+            if (notify.Sender == tmp_home_vm)
+            {
+                tmp_home_vm.ShowMask = true;
+            }
+        }
+
+        void OnRemoveMask(NotificationMessage notify)
+        {
+            if (notify.Sender == tmp_home_vm)
+            {
+                tmp_home_vm.ShowMask = false;
+            }
         }
 
 

@@ -102,7 +102,7 @@ namespace RenteVan.HomePage {
             // Only Type 100 items with a result in Tag take reserve2 as the tooltip, and only on
             // Windows servers. Every other case shows DisplayName.
             if ( item.Type == 100 && item.Tag != null ) {  // 系统修复选项，需要显示完整名称
-                if ( CommonResource.SelectServer.ServerOS == OSType.Windows ) {
+                if ( CommonResource.SelectServer.ServerOS == OSType.ePLANTFORM_WINDOWS ) {
                     ToolTipService.SetToolTip( ( sender as FrameworkElement ).FindName( "txtName" ) as FrameworkElement, ( item.Tag as JRpc.SystemCheck.SystemCheckResult ).reserve2 );
                 } else {
                     ToolTipService.SetToolTip( ( sender as FrameworkElement ).FindName( "txtName" ) as FrameworkElement, item.DisplayName );
@@ -132,7 +132,7 @@ namespace RenteVan.HomePage {
                     // says.
                     if ( ( item.Tag as JRpc.SystemCheck.SystemCheckResult ).check_type == 101 ) {
                         ( ( sender as FrameworkElement ).FindName( "btnRepair" ) as ContentControl ).Content = "断开连接";
-                    } else if ( CommonResource.SelectServer.ServerOS == OSType.Windows && ( item.Tag as JRpc.SystemCheck.SystemCheckResult ).check_type == 102 ) {
+                    } else if ( CommonResource.SelectServer.ServerOS == OSType.ePLANTFORM_WINDOWS && ( item.Tag as JRpc.SystemCheck.SystemCheckResult ).check_type == 102 ) {
                         ( ( sender as FrameworkElement ).FindName( "btnRepair" ) as ContentControl ).Content = "手动修复";
                     } else if ( ( item.Tag as JRpc.SystemCheck.SystemCheckResult ).check_type == 116 ) {
                         ( ( sender as FrameworkElement ).FindName( "btnRepair" ) as ContentControl ).Content = "修复";

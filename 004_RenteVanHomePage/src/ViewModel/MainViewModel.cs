@@ -217,11 +217,11 @@ namespace RenteVan.HomePage.ViewModel
         /// </summary>
         private void MainViewModelEx(string machineId)
         {
-            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.IgnoreWebItemUpdate.ToString(),
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.ScanWebCancelIgnoreChange.ToString(),
                 OnScanWebCancelIgnoreChange);
-            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.FixedItemInsulateAdd.ToString(),
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.ScanWebCancelFixedChange.ToString(),
                 OnScanWebCancelFixedChange);
-            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.ItemAllInsulateDel.ToString(),
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.ScanWebDelFixedChange.ToString(),
                 OnScanWebDelFixedChange);
             // Runs before the commands exist, so OnSetMachine must not touch any command.
             OnSetMachine(machineId);
@@ -342,7 +342,7 @@ namespace RenteVan.HomePage.ViewModel
 
             if (tmp_2_item.SubItems == null || tmp_2_item.SubItems.Count == 0)
             {
-                RemoveWebIgnItem();
+                RemoveWebInsulateItem();
                 return;
             }
 
@@ -394,7 +394,7 @@ namespace RenteVan.HomePage.ViewModel
 
             if (tmp_2_item.SubItems == null || tmp_2_item.SubItems.Count == 0)
             {
-                RemoveWebIgnItem();
+                RemoveWebInsulateItem();
                 return;
             }
 
@@ -527,7 +527,7 @@ namespace RenteVan.HomePage.ViewModel
         {
             Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    Messenger.Default.Send(new NotificationMessage(this, true, msg), eNotifyType.ShowMask.ToString());
+                    Messenger.Default.Send(new NotificationMessage(this, true, msg), eNotifyType.ScanShowMask.ToString());
                 }));
         }
 
@@ -535,7 +535,7 @@ namespace RenteVan.HomePage.ViewModel
         {
             Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    Messenger.Default.Send(new NotificationMessage(this, true, string.Empty), eNotifyType.RemoveMask.ToString());
+                    Messenger.Default.Send(new NotificationMessage(this, true, string.Empty), eNotifyType.ScanRemoveMask.ToString());
                 }));
         }
 
@@ -561,7 +561,7 @@ namespace RenteVan.HomePage.ViewModel
         private void WebCheckSetting()
         {
             var tmp_win = new global::RenteVan.Controls.JSystemSetting();
-            tmp_win.DefaultType = FunctionType.FileScan;
+            tmp_win.DefaultType = FunctionType.Setting_Scan;
             DialogHelper.ShowDialog(null, tmp_win, (dialogResult) =>
             {
             });
@@ -751,7 +751,7 @@ namespace RenteVan.HomePage.ViewModel
         /// <summary>
         /// After a fix succeeds, six check types switch their local feature config on by setting
         /// config_power bool="1" in the matching XML, which updates the small gauges. Every other
-        /// type is broadcast as InspectionItemUpdate for other views of this server.
+        /// type is broadcast as ProtectPowerChanged for other views of this server.
         /// </summary>
         void SendNotify(Mvvm.SystemType sysType)
         {
@@ -807,7 +807,7 @@ namespace RenteVan.HomePage.ViewModel
             }
             // The message content is the ServerKey, so receivers can filter by server the same way
             // the handlers above do.
-            Messenger.Default.Send(new NotificationMessage(sysType, true, ServerKey), eNotifyType.InspectionItemUpdate.ToString());
+            Messenger.Default.Send(new NotificationMessage(sysType, true, ServerKey), eNotifyType.ProtectPowerChanged.ToString());
         }
 
 
@@ -817,11 +817,11 @@ namespace RenteVan.HomePage.ViewModel
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            Messenger.Default.Unregister<NotificationMessage>(this, eNotifyType.IgnoreWebItemUpdate.ToString(),
+            Messenger.Default.Unregister<NotificationMessage>(this, eNotifyType.ScanWebCancelIgnoreChange.ToString(),
                 OnScanWebCancelIgnoreChange);
-            Messenger.Default.Unregister<NotificationMessage>(this, eNotifyType.FixedItemInsulateAdd.ToString(),
+            Messenger.Default.Unregister<NotificationMessage>(this, eNotifyType.ScanWebCancelFixedChange.ToString(),
                 OnScanWebCancelFixedChange);
-            Messenger.Default.Unregister<NotificationMessage>(this, eNotifyType.ItemAllInsulateDel.ToString(),
+            Messenger.Default.Unregister<NotificationMessage>(this, eNotifyType.ScanWebDelFixedChange.ToString(),
                 OnScanWebDelFixedChange);
             // Each collection is cleared before being nulled so bound views see the removal even
             // if they still hold a reference.

@@ -180,9 +180,9 @@ namespace RenteVan.HomePage.ViewModel
                             // stored-result view. The numeric codes are checked as they stand.
                             DynamicInfo.QuestionCount += tmp_last_sys_result.Where(A =>
                                 A.is_anomaly == true &&
-                                (A.check_type == (uint)Mvvm.SystemType.SysSafeFilesRights ||
-                                A.check_type == (uint)Mvvm.SystemType.SysFindHideAccount ||
-                                A.check_type == (uint)Mvvm.SystemType.SysFindCloneAccount ||
+                                (A.check_type == (uint)Mvvm.SystemType.eCheckFileRights ||
+                                A.check_type == (uint)Mvvm.SystemType.eFindHideAccount ||
+                                A.check_type == (uint)Mvvm.SystemType.eFindCloneAccount ||
                                 A.check_type == (uint)Mvvm.SystemType.SysRootLoginPublicKey ||
                                 A.check_type == (uint)Mvvm.SystemType.SysRootLoginPwd ||
                                 A.check_type == 106 ||
@@ -311,7 +311,7 @@ namespace RenteVan.HomePage.ViewModel
             {
                 return;
             }
-            var sysType = Mvvm.SystemType.SysSafeFilesRights;
+            var sysType = Mvvm.SystemType.eCheckFileRights;
             lstScanResult = lstScanResult.Where(A => A.is_anomaly == true && A.check_type == (uint)sysType).ToList();
             if (lstScanResult.Count == 0)
             {
@@ -359,7 +359,7 @@ namespace RenteVan.HomePage.ViewModel
             {
                 return;
             }
-            var sysType = Mvvm.SystemType.SysQuerySessions;
+            var sysType = Mvvm.SystemType.eQuerySessions;
             lstScanResult = lstScanResult.Where(A => A.is_anomaly == true && A.check_type == (uint)sysType).ToList();
             if (lstScanResult.Count == 0)
             {
@@ -414,7 +414,7 @@ namespace RenteVan.HomePage.ViewModel
             {
                 return;
             }
-            var sysType = Mvvm.SystemType.SysTaskScheduler;
+            var sysType = Mvvm.SystemType.eTaskScheduler;
             lstScanResult = lstScanResult.Where(A => A.is_anomaly == true && A.check_type == (uint)sysType).ToList();
             if (lstScanResult.Count == 0)
             {
@@ -436,7 +436,7 @@ namespace RenteVan.HomePage.ViewModel
                 // The reserve fields mean different things by OS. On Windows, reserve1 is the task
                 // name and desc the detail. Elsewhere, reserve3 is the name and reserve1 the
                 // detail, with line breaks removed so each entry stays on one line.
-                if (base.Server.ServerOS == OSType.Windows)
+                if (base.Server.ServerOS == OSType.ePLANTFORM_WINDOWS)
                 {
                     lstScanResult.ForEach(A =>
                         {
@@ -481,7 +481,7 @@ namespace RenteVan.HomePage.ViewModel
             {
                 return;
             }
-            var sysType = Mvvm.SystemType.SysFindHideAccount;
+            var sysType = Mvvm.SystemType.eFindHideAccount;
             lstScanResult = lstScanResult.Where(A => A.is_anomaly == true && A.check_type == (uint)sysType).ToList();
             if (lstScanResult.Count == 0)
             {
@@ -522,7 +522,7 @@ namespace RenteVan.HomePage.ViewModel
             {
                 return;
             }
-            var sysType = Mvvm.SystemType.SysFindCloneAccount;
+            var sysType = Mvvm.SystemType.eFindCloneAccount;
             lstScanResult = lstScanResult.Where(A => A.is_anomaly == true && A.check_type == (uint)sysType).ToList();
             if (lstScanResult.Count == 0)
             {
@@ -570,11 +570,11 @@ namespace RenteVan.HomePage.ViewModel
             }
             var tmp_lst = lstScanResult.Where(A =>
                         A.is_anomaly == true &&
-                        A.check_type != (uint)Mvvm.SystemType.SysQuerySessions &&
-                        A.check_type != (uint)Mvvm.SystemType.SysTaskScheduler &&
-                        A.check_type != (uint)Mvvm.SystemType.SysFindHideAccount &&
-                        A.check_type != (uint)Mvvm.SystemType.SysFindCloneAccount &&
-                        A.check_type != (uint)Mvvm.SystemType.SysSafeFilesRights).ToList();
+                        A.check_type != (uint)Mvvm.SystemType.eQuerySessions &&
+                        A.check_type != (uint)Mvvm.SystemType.eTaskScheduler &&
+                        A.check_type != (uint)Mvvm.SystemType.eFindHideAccount &&
+                        A.check_type != (uint)Mvvm.SystemType.eFindCloneAccount &&
+                        A.check_type != (uint)Mvvm.SystemType.eCheckFileRights).ToList();
             lock (SystemScanItem)
             {
                 tmp_lst.ForEach(A =>
@@ -634,7 +634,7 @@ namespace RenteVan.HomePage.ViewModel
             {
                 lock (SystemScanItem)
                 {
-                    var sysType = Mvvm.SystemType.SysOpenedIgnore;
+                    var sysType = Mvvm.SystemType.eCheckIgnore;
                     var tmp_item = SystemScanItem.Where(U => U.Type == (uint)sysType).FirstOrDefault();
                     if (tmp_item == null)
                     {
@@ -653,11 +653,11 @@ namespace RenteVan.HomePage.ViewModel
                         tmp_2.ParentKey = tmp_item.Key;
                         tmp_2.Type = A.check_type;
                         tmp_2.SType = tmp_item.SType;
-                        if (A.check_type == (uint)Mvvm.SystemType.SysTaskScheduler)
+                        if (A.check_type == (uint)Mvvm.SystemType.eTaskScheduler)
                         {
                             tmp_2.DisplayName = "[" + A.name + "] " + A.reserve1;
                         }
-                        else if (A.check_type == (uint)SystemType.SysSafeFilesRights)
+                        else if (A.check_type == (uint)SystemType.eCheckFileRights)
                         {
                             tmp_2.DisplayName = "[" + A.name + "] " + A.desc;
                         }
@@ -691,7 +691,7 @@ namespace RenteVan.HomePage.ViewModel
             }
             lock (SystemScanItem)
             {
-                var sysType = Mvvm.SystemType.SysSecurityItem;
+                var sysType = Mvvm.SystemType.eCheckSafe;
                 //无问题项：系统安全
                 var tmp_item_1 = SystemScanItem.Where(U => U.Type == (uint)sysType).FirstOrDefault();
                 if (tmp_item_1 == null)
@@ -729,8 +729,8 @@ namespace RenteVan.HomePage.ViewModel
             {
                 return;
             }
-            var sysType = Mvvm.SystemType.SysSecurityItem;
-            if (scanItem.Type == (uint)Mvvm.SystemType.SysOpenedIgnore)
+            var sysType = Mvvm.SystemType.eCheckSafe;
+            if (scanItem.Type == (uint)Mvvm.SystemType.eCheckIgnore)
             {
                 return;
             }
@@ -1981,13 +1981,13 @@ namespace RenteVan.HomePage.ViewModel
             // Windows, clone accounts are also left out because they go through the CloneAccount
             // dialog.
             var tmp_check_type = new List<UInt32>() { 
-                (UInt32)SystemType.SysQuerySessions,
-                (UInt32)SystemType.SysOpenedIgnore,
-                (UInt32)SystemType.SysSecurityItem
+                (UInt32)SystemType.eQuerySessions,
+                (UInt32)SystemType.eCheckIgnore,
+                (UInt32)SystemType.eCheckSafe
             };
-            if (base.Server.ServerOS == OSType.Windows)
+            if (base.Server.ServerOS == OSType.ePLANTFORM_WINDOWS)
             {
-                tmp_check_type.Add((UInt32)SystemType.SysFindCloneAccount);
+                tmp_check_type.Add((UInt32)SystemType.eFindCloneAccount);
             }
             tmp_array = tmp_array.Where(A => !tmp_check_type.Contains(A.Type)).ToList();
 
@@ -2034,7 +2034,7 @@ namespace RenteVan.HomePage.ViewModel
                     result.ToList().ForEach(A =>
                         {
                             ScanItem item = null;
-                            if (A.check_type == (UInt32)SystemType.SysFindHideAccount)
+                            if (A.check_type == (UInt32)SystemType.eFindHideAccount)
                             {
                                 // A hidden-account result identifies one account through reserve1,
                                 // so only that sub-item is removed.

@@ -69,7 +69,7 @@ namespace RenteVan.HomePage.ViewModel
                     {
                         RemoveWebItem(item);
                         RemoveBindWebItem(item);
-                        AddWebIgnItem(item.DisplayName);
+                        AddWebIgnItem(new WebScanFileInfo2() { file_name = tmp_para.file_name, type = tmp_para.scan_result });
                         SetScore(() =>
                         {
                             RemoveMask();
@@ -319,7 +319,7 @@ namespace RenteVan.HomePage.ViewModel
             }
             var tmp_item = item.Tag as SystemCheckResult;
 
-            if (base.Server.ServerOS == OSType.Windows && tmp_item.check_type == 102)//特殊处理
+            if (base.Server.ServerOS == OSType.ePLANTFORM_WINDOWS && tmp_item.check_type == 102)//特殊处理
             {
                 RepairCloneItem(item);
                 return;
