@@ -28,8 +28,8 @@ namespace RenteVan.Login
             tmp_vm = new MainViewModel();
             this.DataContext = tmp_vm;
 
-            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.NOTIFY_GOV_LOGIN_FAIL.ToString(), OnGovLoginFail);//单点登录失败通知
-            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.NOTIFY_GOV_LOGIN_EXIST.ToString(), OnGovLoginExist);//单点登录已经存在通知
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.SingleLoginFail.ToString(), OnGovLoginFail);//单点登录失败通知
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.LoginExist.ToString(), OnGovLoginExist);//单点登录已经存在通知
             this.Loaded += GovLoginUI_Loaded;
         }
 
@@ -137,7 +137,7 @@ namespace RenteVan.Login
 
             // Failures arrive with the error code in Target rather than in the notification text;
             // msg is the text shown for every branch below.
-            ECR eCode = notify_msg.Target as ECR;
+            ECR eCode = (ECR)notify_msg.Target;
             string msg = eCode.Desc();
 
 

@@ -18,9 +18,9 @@ namespace RenteVan.Login
         {
             InitializeComponent();
 
-            // The token restricts this handler to messages sent with the CLOUD_LOGIN_FAIL name, so
+            // The token restricts this handler to messages sent with the CloudConnectFail name, so
             // other NotificationMessage traffic does not reach it.
-            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.CLOUD_LOGIN_FAIL.ToString(), OnCloudLoginFail);
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.CloudConnectFail.ToString(), OnCloudLoginFail);
 
             this.Loaded += new RoutedEventHandler(MultiLoginUI_Loaded);
         }

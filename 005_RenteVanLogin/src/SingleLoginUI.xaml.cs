@@ -20,8 +20,8 @@ namespace RenteVan.Login
 
             // Two separate tokens route login failures and duplicate user names to their own
             // handlers.
-            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.SINGLE_LOGIN_FAIL.ToString(), OnSingleLoginFail);
-            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.SINGLE_LOGIN_USERNAME_EXIST.ToString(), OnSingleLoginExist);
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.SingleLoginFail.ToString(), OnSingleLoginFail);
+            Messenger.Default.Register<NotificationMessage>(this, eNotifyType.LoginExist.ToString(), OnSingleLoginExist);
 
             this.Loaded += new RoutedEventHandler(SingleLoginUI_Loaded);
         }
@@ -152,7 +152,7 @@ namespace RenteVan.Login
         {
             // The failure message carries an ECR in Target; the cases below are checked in order
             // and the first match decides the display.
-            ECR ecr = notify_msg.Target as ECR;
+            ECR ecr = (ECR)notify_msg.Target;
             string msg = ecr.Desc();
             if (ecr.Equals(ec.T_M_SERVER_AGENT.M_LISTEN_MODULE.C_LOGIN_VERIFY.e.E_IP_ERROR))
             {

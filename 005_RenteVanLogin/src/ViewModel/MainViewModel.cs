@@ -126,7 +126,7 @@ namespace RenteVan.Login.ViewModel
                 // login goes on.
                 if (Mutex.OpenExisting(SingleSelectUser.hids[0]) != null)
                 {
-                    Messenger.Default.Send(new NotificationMessage(this, false, "该IP地址(或域名)的客户端已登录"), eNotifyType.LoginEx.ToString());
+                    Messenger.Default.Send(new NotificationMessage(this, false, "该IP地址(或域名)的客户端已登录"), eNotifyType.LoginExist.ToString());
                     return;
                 }
             }
@@ -166,7 +166,7 @@ namespace RenteVan.Login.ViewModel
             {
                 PublicResource.ReleaseMutex();
 
-                Messenger.Default.Send(new NotificationMessage(this, login.LoginError, string.Empty), eNotifyType.LoginFail.ToString());
+                Messenger.Default.Send(new NotificationMessage(this, login.LoginError, string.Empty), eNotifyType.SingleLoginFail.ToString());
             }));
         }
 
@@ -222,13 +222,13 @@ namespace RenteVan.Login.ViewModel
                         ProtectLevelViewModel viewmodel = ProtectLevelViewModel.CreateInstance();
                         viewmodel.GetProtectLevelAsync((uint level) =>
                             {
-                                Messenger.Default.Send(new NotificationMessage(this, true, ""), eNotifyType.CreateServerView.ToString());
+                                Messenger.Default.Send(new NotificationMessage(this, true, ""), eNotifyType.SingleLogin.ToString());
                             });
                     }
                     else
                     {
                         //通知界面变换
-                        Messenger.Default.Send(new NotificationMessage(this, true, ""), eNotifyType.CreateServerView.ToString());
+                        Messenger.Default.Send(new NotificationMessage(this, true, ""), eNotifyType.SingleLogin.ToString());
                     }
                 });            
         }
@@ -242,7 +242,7 @@ namespace RenteVan.Login.ViewModel
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                Messenger.Default.Send(new NotificationMessage(this, login.ConnectCount, string.Empty), eNotifyType.ResetConnectFail.ToString());
+                Messenger.Default.Send(new NotificationMessage(this, login.ConnectCount, string.Empty), eNotifyType.SingleResetLoginFail.ToString());
             }));
         }
 
@@ -255,7 +255,7 @@ namespace RenteVan.Login.ViewModel
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                Messenger.Default.Send(new NotificationMessage(this, login.server, string.Empty), eNotifyType.ResetConnectSuccess.ToString());
+                Messenger.Default.Send(new NotificationMessage(this, login.server, string.Empty), eNotifyType.SingleResetLoginSuccess.ToString());
             }));
         }
 
@@ -268,7 +268,7 @@ namespace RenteVan.Login.ViewModel
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                Messenger.Default.Send(new NotificationMessage(this, login.server, string.Empty), eNotifyType.Disconnect.ToString());
+                Messenger.Default.Send(new NotificationMessage(this, login.server, string.Empty), eNotifyType.SingleDisconnect.ToString());
             }));
         }
 
@@ -707,6 +707,9 @@ namespace RenteVan.Login.ViewModel
             users.RemoveAll(A => A.IsMultiUser && A.UserName == MultiSelectUser.UserName);
             users.Add(MultiSelectUser);
             SaveLoginUsers(users);
+
+            //准备多服务器主界面数据
+            CommonResource.MainWindowType = (int)MainWindowType.MultiUser;
         }
 
         /// <summary>
