@@ -1,4 +1,3 @@
-using RenteVan.Entity;
 using RenteVan.Mvvm;
 
 namespace RenteVan.MonitorWeb.ViewModel

@@ -82,8 +82,9 @@ namespace RenteVan.MonitorWeb.ViewModel
                  new Action(() =>
                  {
                      // Source is bound to the UI, so it is changed only on the dispatcher thread,
-                     // after cacheSource already holds the row.
-                     this.Source.Add(cacheSource[0]);
+                     // after cacheSource already holds the row. The shown row is a copy, so the
+                     // cached one keeps the saved values while the row is edited.
+                     this.Source.Add(cacheSource[0].Clone());
 
                      this.ShowMask = false;
                      this.IsSuppend = false;
