@@ -18,6 +18,8 @@ namespace RenteVan
                 case FunctionType.Web_Fileup: return new RenteVan.Web.Fileup.FileupUI();
                 case FunctionType.Web_AntiTamper: return new RenteVan.Web.AntiTamper.AntiTamperUI();
                 case FunctionType.HomePage: return new RenteVan.HomePage.HomePageUI();
+                case FunctionType.Monitor_System: return new RenteVan.MonitorSystem.MonitorSystemUI();
+                case FunctionType.Monitor_Web: return new RenteVan.MonitorWeb.MonitorWebUI();
                 default:
                     return null;
             }
