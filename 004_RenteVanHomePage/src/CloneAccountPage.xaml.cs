@@ -11,6 +11,8 @@ namespace RenteVan.HomePage
         public CloneAccountPage()
         {
             InitializeComponent();
+            // Way one is the default; checked here so the handler finds both texts.
+            chkAcc1.IsChecked = true;
         }
         /// <summary>
         /// Shared Checked handler for both radio buttons. Tag "1" or "2" picks which explanation
