@@ -98,9 +98,15 @@ namespace RenteVan.MonitorWeb.ViewModel
             if (sortTag == "1") key = A => ((IISPoolMonitor)A).cpu_usage;
             if (sortTag == "2") key = A => ((IISPoolMonitor)A).mem_usage;
             cacheSource = (sortDesc ? pools.OrderByDescending(key) : pools.OrderBy(key)).ToList();
-            Source.Clear();
-            foreach (var pool in cacheSource.Take(count))
-                Source.Add(pool);
+            // Rows are replaced in place, so the list keeps its scroll position.
+            List<CommSiteMonitor> shown = cacheSource.Take(count).ToList();
+            for (int i = 0; i < shown.Count; i++)
+            {
+                if (i == Source.Count) Source.Add(shown[i]);
+                else if (Source[i] != shown[i]) Source[i] = shown[i];
+            }
+            while (Source.Count > shown.Count)
+                Source.RemoveAt(Source.Count - 1);
             if (OnSourceChange != null)
                 OnSourceChange(this);
         }
