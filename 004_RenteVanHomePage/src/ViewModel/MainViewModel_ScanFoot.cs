@@ -41,6 +41,8 @@ namespace RenteVan.HomePage.ViewModel
                 if (isOffLineScan)
                 {
                     DynamicInfo.ScanSorce = -1;
+                    ScanStateChange();
+                    RemoveMask();
                     return;
                 }
 
