@@ -163,7 +163,8 @@ namespace RenteVan.Controls
 
         private void btnSubmit_Click(object sender, RoutedEventArgs e)
         {
-            Window.GetWindow(this).DialogResult = true;
+            // Shown by DialogHelper, whose dialog closes through its own DialogResult.
+            ((MvvmModelDlg)Window.GetWindow(this)).DialogResult = true;
         }
     }
 
