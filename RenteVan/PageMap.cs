@@ -20,6 +20,9 @@ namespace RenteVan
                 case FunctionType.HomePage: return new RenteVan.HomePage.HomePageUI();
                 case FunctionType.Monitor_System: return new RenteVan.MonitorSystem.MonitorSystemUI();
                 case FunctionType.Monitor_Web: return new RenteVan.MonitorWeb.MonitorWebUI();
+                case FunctionType.Web_WordFilter: return new RenteVan.Web.WordFilter.WordFilterUI();
+                case FunctionType.Web_Flow_CC: return new RenteVan.Web.Collapsar.CollapsarUI();
+                case FunctionType.Web_Flow_MultiDown: return new RenteVan.Web.MultiDown.MultiDownUI();
                 default:
                     return null;
             }

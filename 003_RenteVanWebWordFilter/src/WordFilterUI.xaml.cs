@@ -20,6 +20,8 @@ namespace RenteVan.Web.WordFilter
             this.DataContext = RenteVan.Mvvm.ViewModelFactory.GetViewModel(typeof(RenteVan.Web.WordFilter.ViewModel.MainViewModel));
             InitializeComponent();
             this.Loaded += WordFilterUI_Loaded;
+            // Leaving the page saves, so the switch and GET/POST toggles reach the server.
+            this.Unloaded += (s, e) => (this.DataContext as ViewModel.MainViewModel).SaveCommand.Execute(null);
         }
 
         void WordFilterUI_Loaded(object sender, System.Windows.RoutedEventArgs e)

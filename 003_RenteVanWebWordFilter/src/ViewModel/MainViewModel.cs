@@ -63,9 +63,9 @@ namespace RenteVan.Web.WordFilter.ViewModel
                 OnSetMachine(machineId);
             }
 
-            xml_path = PublicResource.GetXmlPath(FunctionType.WordFilter);
+            xml_path = PublicResource.GetXmlPath(FunctionType.Web_WordFilter);
 
-            if (Server.ServerOS == OSType.Windows)
+            if (Server.ServerOS == OSType.ePLANTFORM_WINDOWS)
             {
                 Desc = "提示：如果IIS环境为IIS7.0及以上版本，在开启或关闭该功能后需要重启IIS使其生效.";
             }

@@ -89,7 +89,7 @@ namespace XmlConfig
 
 
                     // The delay lets the initial SelectedIndex from the binding settle before the
-                    // save trigger is attached, so loading values does not fire SaveAllCommand;
+                    // save trigger is attached, so loading values does not fire SaveCommand;
                     // the lambda captures this iteration's comboBox and timer.
                     tmr.Tick += (s, e) =>
                     {
@@ -102,7 +102,7 @@ namespace XmlConfig
 
                         // DataContext must be a MainViewModel by the time the timer fires;
                         // otherwise this throws.
-                        saveAllCmd.Command = (comboBox.DataContext as MainViewModel).SaveAllCommand;
+                        saveAllCmd.Command = (comboBox.DataContext as MainViewModel).SaveCommand;
 
                         trigger.Actions.Add(saveAllCmd);
 

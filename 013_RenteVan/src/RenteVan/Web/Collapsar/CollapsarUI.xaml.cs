@@ -106,7 +106,7 @@ namespace RenteVan.Web.Collapsar
             this.InitializeComponent();
 
             // The UDP/TCP send-out options are only shown for Linux servers.
-            if (CommonResource.SelectServer.ServerOS == OSType.Linux)
+            if (CommonResource.SelectServer.ServerOS == OSType.ePLANTFORM_LINUX)
             {
                 panelTCP.Visibility = Visibility.Visible;
             }
@@ -140,6 +140,9 @@ namespace RenteVan.Web.Collapsar
 
 
             this.DataContext = vm;
+            // The TCP port list edits its config element through the view model's commands.
+            this.rule_web_igno_send_out_tcp_port.AddItem += (s, args) => vm.AddItemCommand.Execute(args);
+            this.rule_web_igno_send_out_tcp_port.RemoveItem += (s, args) => vm.RemoveItemCommand.Execute(args);
             this.rule_anti_cc_level.ValueChanged += (e, q) =>
             {
                 // Convert.ToInt32 rounds to the nearest even integer, so 2.5 becomes 2.

@@ -67,7 +67,7 @@ namespace RenteVan.Web.Collapsar.ViewModel
         private void MainViewModelEx(string machineId)
         {
             base.OnSetMachine(machineId);
-            base.xml_path = PublicResource.GetXmlPath(FunctionType.Collapsar);
+            base.xml_path = PublicResource.GetXmlPath(FunctionType.Web_Flow_CC);
             base.SaveCommand = new RelayCommand<object>(SaveToServer);
             AddItemCommand = new RelayCommand<object>(AddItem);
             RemoveItemCommand = new RelayCommand<object>(RemoveItem);

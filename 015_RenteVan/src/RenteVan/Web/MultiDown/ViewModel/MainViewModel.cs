@@ -29,7 +29,7 @@ namespace RenteVan.Web.MultiDown.ViewModel
         private void MainViewModelEx(string machineId = null)
         {
             OnSetMachine(machineId);
-            xml_path = PublicResource.GetXmlPath(FunctionType.MultiDown);
+            xml_path = PublicResource.GetXmlPath(FunctionType.Web_Flow_MultiDown);
             SaveCommand = new RelayCommand<Object>(SaveToServer);
         }
 
