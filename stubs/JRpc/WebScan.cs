@@ -104,12 +104,12 @@ namespace JRpc.WebScan
             });
         }
 
-        /// <summary>Stores the score the client worked out for the last scan.</summary>
+        /// <summary>Stores the score the client worked out for the last scan (0xFFFFFFFF: interrupted).</summary>
         public void call_set_scan_result_async(string[] hids, uint score, uint total_count, uint unsafe_count, object user_param = null)
         {
             Agent.Reply(() =>
             {
-                ECR ecr = score <= 100 && unsafe_count <= total_count ? ECR.OK : ec.E_INVALID_ARG;
+                ECR ecr = (score <= 100 || score == uint.MaxValue) && unsafe_count <= total_count ? ECR.OK : ec.E_INVALID_ARG;
                 if (ecr)
                     State(hids, s => s["score"] = score);
                 set_scan_result_end?.Invoke(ecr, user_param);
