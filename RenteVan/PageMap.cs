@@ -23,6 +23,9 @@ namespace RenteVan
                 case FunctionType.Web_WordFilter: return new RenteVan.Web.WordFilter.WordFilterUI();
                 case FunctionType.Web_Flow_CC: return new RenteVan.Web.Collapsar.CollapsarUI();
                 case FunctionType.Web_Flow_MultiDown: return new RenteVan.Web.MultiDown.MultiDownUI();
+                case FunctionType.Web_Flow_Leech: return new RenteVan.Web.Leech.LeechUI();
+                case FunctionType.Web_Redirect: return new RenteVan.Web.Redirect.RedirectUI();
+                case FunctionType.Web_Security: return new RenteVan.Web.Security.SecurityUI();
                 default:
                     return null;
             }
