@@ -1,7 +1,8 @@
 // Stand-in for the agent RPC library's host information service (JRpc.ServerBaseInfo), the calls
 // the login (005) makes: the host's machine id (made once per server and kept) and its OS type
-// ("host" in agent-data.json). Not the real library; see README.md (stubs/).
+// ("host" in agent-data.json: os_type, or Linux (1) for an address listed in linux_addresses). Not the real library; see README.md (stubs/).
 using System;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace JRpc.ServerBaseInfo
@@ -26,7 +27,9 @@ namespace JRpc.ServerBaseInfo
         {
             lock (Agent.Sync)
             {
-                os_type = (uint)Agent.Section<JObject>(hids, "host")["os_type"];
+                JObject host = Agent.Section<JObject>(hids, "host");
+                string address = Agent.Key(hids).Replace("tcp:", "").Split(':')[0];
+                os_type = host["linux_addresses"].Values<string>().Contains(address) ? 1u : (uint)host["os_type"];
             }
             return ECR.OK;
         }
