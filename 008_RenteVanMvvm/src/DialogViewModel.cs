@@ -246,6 +246,26 @@ namespace RenteVan.Mvvm
         public DialogViewModel()
             : this(CommonResource.SelectServer != null ? CommonResource.SelectServer.newMachineId : string.Empty) { }
 
+        /// <summary>
+        /// Kept here because CommandManager holds its handlers weakly.
+        /// </summary>
+        private EventHandler requerySuggested;
+
+        /// <summary>
+        /// Raises CanExecuteChanged on every RelayCommand property of the view model.
+        /// </summary>
+        private void RaiseCanExecuteChanged()
+        {
+            foreach (var property in this.GetType().GetProperties())
+            {
+                if (!property.PropertyType.Name.StartsWith("RelayCommand") || property.GetIndexParameters().Length > 0)
+                    continue;
+                var command = property.GetValue(this);
+                if (command != null)
+                    property.PropertyType.GetMethod("RaiseCanExecuteChanged").Invoke(command, null);
+            }
+        }
+
         public DialogViewModel(string machineId)
         {
             if (!string.IsNullOrEmpty(machineId))
@@ -256,6 +276,10 @@ namespace RenteVan.Mvvm
             // Kept so that code running on worker threads or in RPC callbacks can post back to the
             // UI thread.
             this.Dispatcher = Application.Current.Dispatcher;
+
+            // The commands' CanExecute is asked again whenever WPF re-queries its own commands.
+            this.requerySuggested = (s, e) => RaiseCanExecuteChanged();
+            System.Windows.Input.CommandManager.RequerySuggested += this.requerySuggested;
 
             // Dispose unregisters with the same token and handler. The two must stay in step.
             Messenger.Default.Register<NotificationMessage>(this, eNotifyType.OnXmlDocumentChange.ToString(), OnXmlDocumentChange);
