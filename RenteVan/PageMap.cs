@@ -26,6 +26,7 @@ namespace RenteVan
                 case FunctionType.Web_Flow_Leech: return new RenteVan.Web.Leech.LeechUI();
                 case FunctionType.Web_Redirect: return new RenteVan.Web.Redirect.RedirectUI();
                 case FunctionType.Web_Security: return new RenteVan.Web.Security.SecurityUI();
+                case FunctionType.System_Login: return new RenteVan.LoginRestrict_.LoginRestrictUI();
                 default:
                     return null;
             }

@@ -9,7 +9,7 @@ namespace RenteVan.LoginRestrict_
     {
         public JIPRange()
         {
-            // Loads this control's markup, whose layout is an empty Grid.
+            // Loads this control's markup: the two ends of the range and the buttons.
             InitializeComponent();
         }
     }

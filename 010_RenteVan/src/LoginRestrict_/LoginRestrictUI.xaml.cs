@@ -10,7 +10,6 @@ using RenteVan.Mvvm;
 using RenteVan.LoginRestrict;
 using RenteVan.LoginRestrict.ViewModel;
 using RenteVan.Controls;
-using RenteVan.Model;
 using RenteVan.LoginRestrict.Model;
 
 namespace RenteVan.LoginRestrict_
@@ -66,6 +65,17 @@ namespace RenteVan.LoginRestrict_
             if (this.rulesListBox.SelectedItem == null) return;
 
             tmp_vm.ListViewDoubleClickCommand.Execute(e);
+        }
+
+        /// <summary>
+        /// 用户登录通知: the box goes back when the server refuses.
+        /// </summary>
+        private void chkNotify_Click(object sender, RoutedEventArgs e)
+        {
+            if (!tmp_vm.SetNotify(chkNotify.IsChecked == true))
+            {
+                chkNotify.IsChecked = !chkNotify.IsChecked;
+            }
         }
 
         private void txtPort_KeyDown(object sender, KeyEventArgs e)

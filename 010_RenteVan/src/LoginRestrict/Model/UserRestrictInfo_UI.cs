@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using RenteVan.JRpc.LoginRestrict;
+using JRpc.LoginRestrict;
 using RenteVan.Mvvm;
 
 namespace RenteVan.LoginRestrict.Model
@@ -112,8 +112,7 @@ namespace RenteVan.LoginRestrict.Model
             }
         }
         /// <summary>
-        /// GetClone copies fields only, so a clone shares this collection with the original, as it
-        /// also shares Times and PCNames.
+        /// GetClone gives a clone its own copy of this collection, as of Times and PCNames.
         /// </summary>
         private ObservableCollection<string> ipAddress = new ObservableCollection<string>();
 
@@ -440,12 +439,15 @@ namespace RenteVan.LoginRestrict.Model
         }
 
         /// <summary>
-        /// 浅拷贝当前对象
+        /// 拷贝当前对象 (the entry lists are copied, so editing the clone leaves this row unchanged)
         /// </summary>
         public UserRestrictInfo_UI GetClone()
         {
-            //内容不复杂 考虑到速度原因就是用浅拷贝代替
-            return (UserRestrictInfo_UI)this.MemberwiseClone();
+            UserRestrictInfo_UI clone = (UserRestrictInfo_UI)this.MemberwiseClone();
+            clone.ipAddress = new ObservableCollection<string>(ipAddress);
+            clone.times = new ObservableCollection<string>(times);
+            clone.pcNames = new ObservableCollection<string>(pcNames);
+            return clone;
         }
 
         #region 属性改变监听

@@ -335,7 +335,7 @@ namespace RenteVan.LoginRestrict.ViewModel
             // whole load.
             LoginRestrictPower = is_restrict;
 
-            if (Server.ServerOS == OSType.Windows)
+            if (Server.ServerOS == OSType.ePLANTFORM_WINDOWS)
             {
                 ShowRemotePort = System.Windows.Visibility.Visible;
 
@@ -355,7 +355,7 @@ namespace RenteVan.LoginRestrict.ViewModel
                 }
             }
 
-            if (Server.ServerOS == OSType.Linux)
+            if (Server.ServerOS == OSType.ePLANTFORM_LINUX)
             {
                 ShowLinuxArea = System.Windows.Visibility.Visible;
                 // SSH port guarding only appears in test mode. On Linux the same remote desktop
@@ -620,7 +620,7 @@ namespace RenteVan.LoginRestrict.ViewModel
                     DefaultRemotePort = (uint)port;
                     // Linux servers skip the restart prompt. Only Windows is told that a reboot is
                     // needed.
-                    if(Server.ServerOS == OSType.Linux)
+                    if(Server.ServerOS == OSType.ePLANTFORM_LINUX)
                     {
                         return;
                     }
@@ -909,7 +909,7 @@ namespace RenteVan.LoginRestrict.ViewModel
                 // When protection is switched off on a Linux server with FTP guarding loaded, FTP
                 // guarding is stopped too. SaveFtpPower's own handler then clears the mask, which
                 // is why this branch returns without clearing it.
-                if (!this.LoginRestrictPower && this.ShowFtpPower == System.Windows.Visibility.Visible && this.Server.ServerOS == OSType.Linux)
+                if (!this.LoginRestrictPower && this.ShowFtpPower == System.Windows.Visibility.Visible && this.Server.ServerOS == OSType.ePLANTFORM_LINUX)
                 {
                     FtpPower = this.LoginRestrictPower;
                     SaveFtpPower();
