@@ -475,6 +475,7 @@ namespace RenteVan.Mvvm
                 string[] arrTmp = strJson.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
                 string newId = arrTmp[1];
                 item.id = newId;
+                item.promotionMachineList = new ObservableCollection<MachineInfo>();
 
                 // The cache holds the caller's item itself, and ItemSource gets a JSON copy, so
                 // later edits to one do not change the other.
@@ -837,7 +838,7 @@ namespace RenteVan.Mvvm
                     }
                 });
 
-                NotifyPropertyChanged(true, null, null, "", "");
+                NotifyPropertyChanged(true, null, null, "", eNotifyType.CloudServerRefresh.ToString());
             };
             n.AsyncSendPost(wapiUrl, postString);
             #endregion
@@ -876,8 +877,6 @@ namespace RenteVan.Mvvm
                 return;
             }
 
-            // Assumes every cached group has a machine list. Groups from a load always do, but one
-            // added through AddGroup with a null list would throw here.
             ServerGroup tmpOldGroup = CacheLstServer.Where(A => A.promotionMachineList.Where(U => U.newMachineId == machineId).FirstOrDefault() != null).FirstOrDefault();
             if (tmpOldGroup == null)
             {
@@ -920,11 +919,13 @@ namespace RenteVan.Mvvm
                 tmpOldGroup.promotionMachineList.Remove(tmpServer);
                 tmpTarGroup.promotionMachineList.Add(tmpServer);
 
-                // The UI copy is found in a real group, not "-2". If no loaded UI group holds the
-                // machine, tmpOldGroup2 is null and the next line throws.
+                // The UI copy is found in a real group, not "-2"; none when only "-2" shows it.
                 ServerGroup tmpOldGroup2 = ItemSource.Where(A => A.id != "-2" && A.promotionMachineList.Where(U => U.newMachineId == machineId).FirstOrDefault() != null).FirstOrDefault();
-                tmpServer = tmpOldGroup2.promotionMachineList.Where(A => A.newMachineId == machineId).FirstOrDefault();
-                tmpOldGroup2.promotionMachineList.Remove(tmpServer);
+                if (tmpOldGroup2 != null)
+                {
+                    tmpServer = tmpOldGroup2.promotionMachineList.Where(A => A.newMachineId == machineId).FirstOrDefault();
+                    tmpOldGroup2.promotionMachineList.Remove(tmpServer);
+                }
 
                 if (this.SelectGroup != null && this.SelectGroup.id == newGroupId)
                 {
@@ -932,7 +933,7 @@ namespace RenteVan.Mvvm
                     // machines already shown, so this picks up the moved server.
                     AddToSubItems(newGroupId, 1);
                 }
-                NotifyPropertyChanged(true, null, null, "", "");
+                NotifyPropertyChanged(true, null, null, "", eNotifyType.CloudServerRefresh.ToString());
             };
             n.AsyncSendPost(wapiUrl, postString);
             #endregion
@@ -1095,9 +1096,8 @@ namespace RenteVan.Mvvm
                         return;
                     }
 
-                    // The success line is built but never handed to AddOperateLog, so only
-                    // failures reach the operation log.
                     postString = string.Format("{0}  成功", postString);
+                    this.AddOperateLog(postString);
                     EndAsync(callBack);
 
                     weblog_count_userId();
@@ -1433,10 +1433,7 @@ namespace RenteVan.Mvvm
                     AddOperateLog(strMsg);
                     count += 1;
                     ResetWebServerCompleted(count, lstServer, callBack);
-                    // Unlike the other batches, this returns from the whole method, so servers
-                    // later in the list are never checked. The mask closes only if this happened
-                    // to be the last server.
-                    return;
+                    continue;
                 }
 
                 string tmp_ip = tmp_server.name;
@@ -1455,9 +1452,7 @@ namespace RenteVan.Mvvm
                     AddOperateLog(strMsg);
                     tmp_updt_vm.AsyncUpdtServer(tmp_flag2 =>
                     {
-                        // The failure text is taken from the version check's result, not from the
-                        // update's result.
-                        strMsg = string.Format("{0}  {1}  发送更新请求：{2}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), tmp_ip, tmp_flag2.Result ? "成功" : "失败：" + tmp_flag.Message);
+                        strMsg = string.Format("{0}  {1}  发送更新请求：{2}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), tmp_ip, tmp_flag2.Result ? "成功" : "失败：" + tmp_flag2.Message);
                         AddOperateLog(strMsg);
                         count += 1;
                         ResetWebServerCompleted(count, lstServer, callBack);
@@ -2016,9 +2011,8 @@ namespace RenteVan.Mvvm
 
             if (!string.IsNullOrEmpty(tmp_condition))
             {
-                // The name is lowercased but the condition is not, so a condition with capital
-                // letters never matches a name. The ip fields are matched as typed.
-                tmpLst = tmpLst.Where(A => A.name.ToLower().Contains(tmp_condition) || A.ip.Contains(tmp_condition) || A.mIp.Contains(tmp_condition)).ToList();
+                // The name is matched ignoring case; the ip fields are matched as typed.
+                tmpLst = tmpLst.Where(A => A.name.ToLower().Contains(tmp_condition.ToLower()) || A.ip.Contains(tmp_condition) || A.mIp.Contains(tmp_condition)).ToList();
             }
 
             // Same chaining rule as in the load path, but reversed: the list ends up ordered by

@@ -9,14 +9,14 @@ namespace RenteVan.Mvvm
 {
      /// <summary>
      /// Builds a new Style for each call, setting only the text foreground. The value's string form
-     /// "2" is the only one that counts as online, and anything else is drawn grey.
+     /// "1" (online) is drawn dark, and anything else is drawn grey.
      /// </summary>
      public class ServerOnLineStyleConverter:IValueConverter
      {
          public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
          {
              Style st=new Style();
-             if (value.ToString() == "2")
+             if (value.ToString() == "1")
              {
                  // A parameter of "1" picks the blue shade for online names, and any other
                  // parameter, or none, picks black.

@@ -19,6 +19,7 @@ namespace RenteVan.Mvvm
 
         public string machineId { get; private set; }
 
+        [Newtonsoft.Json.JsonConstructor]
         private UpdtViewModel(string machineId)
         {
             this.machineId = machineId;

@@ -1,6 +1,7 @@
 // Stand-in for the agent RPC library's cloud-account login (JRpc.LoginCloudBase): it accepts only
 // the user and password of "cloud_account" in agent-data.json and answers as the cloud center
-// would (a JSON result naming the relay of "cloud_relay" and a new access token). No network.
+// would (a JSON result naming the relay of "cloud_relay" and a new access token, which the cloud
+// API stand-in JWCF.CloudCenter then accepts); it hears its machines go on and off line. No network.
 // Not the real library; see README.md (stubs/).
 using System;
 using Newtonsoft.Json.Linq;
@@ -53,6 +54,11 @@ namespace JRpc.LoginCloudBase
                     };
                     result = new JObject { ["errorcode"] = "0", ["errormeg"] = "", ["extramsg"] = "", ["data"] = data }.ToString();
                     lastLoginTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+                    JWCF.CloudCenter.SignIn(user, (string)data["accessToken"], (session, online) =>
+                    {
+                        if (online) event_server_online?.Invoke(session);
+                        else event_server_offline?.Invoke(session);
+                    });
                 }
                 event_login_cloud_success?.Invoke(result, (string)relay["port"]);
             });

@@ -1,7 +1,9 @@
 // Stand-in for the cloud-center web client (JWCF.JWebClient): sends a GET or POST and reports the
 // answer through an event. TResult is the caller's result type, made by the function given to the
 // constructor from (success, message); the client library (RenteVan.Mvvm) derives JWebClient from
-// JWebClient<JResult>. No network: every request completes on a worker thread with a failure.
+// JWebClient<JResult>. No network: a POST to the cloud API is answered by CloudCenter (its JSON as
+// the message), any other address fails. The answer comes from a worker thread and is raised on
+// the caller's synchronization context when it has one, as a web client's completion is.
 // Not the real library; see README.md (stubs/).
 using System;
 using System.Threading;
@@ -10,7 +12,7 @@ namespace JWCF
 {
     public class JWebClient<TResult>
     {
-        const string Unreachable = "the cloud center cannot be reached";
+        const string Unreachable = "the address cannot be reached";
 
         readonly Func<bool, string, TResult> result;
 
@@ -24,12 +26,29 @@ namespace JWCF
 
         public void AsyncSendGet(string url)
         {
-            ThreadPool.QueueUserWorkItem(_ => OnSendGetCompleted?.Invoke(result(false, Unreachable)));
+            Complete(() => result(false, Unreachable), r => OnSendGetCompleted?.Invoke(r));
         }
 
         public void AsyncSendPost(string url, string body)
         {
-            ThreadPool.QueueUserWorkItem(_ => OnSendPostCompleted?.Invoke(result(false, Unreachable)));
+            Complete(() =>
+            {
+                string answer = CloudCenter.Post(url, body);
+                return answer == null ? result(false, Unreachable) : result(true, answer);
+            }, r => OnSendPostCompleted?.Invoke(r));
+        }
+
+        static void Complete(Func<TResult> answer, Action<TResult> raise)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                TResult r = answer();
+                if (context == null)
+                    raise(r);
+                else
+                    context.Post(__ => raise(r), null);
+            });
         }
     }
 }
