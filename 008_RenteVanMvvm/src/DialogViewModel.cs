@@ -177,7 +177,6 @@ namespace RenteVan.Mvvm
         /// 保存XML配置文档命令
         /// </summary>
         private RelayCommand<object> saveCommand;
-        private EventHandler requerySave;
         public RelayCommand<object> SaveCommand
         {
             get { return this.saveCommand; }
@@ -277,11 +276,6 @@ namespace RenteVan.Mvvm
             // Kept so that code running on worker threads or in RPC callbacks can post back to the
             // UI thread.
             this.Dispatcher = Application.Current.Dispatcher;
-
-            // MvvmLight 5's RelayCommand is not requeried by WPF: SaveCommand's CanExecute is asked
-            // again whenever WPF requeries its commands (the handler is held here, the event is weak).
-            this.requerySave = (s, e) => { if (this.SaveCommand != null) this.SaveCommand.RaiseCanExecuteChanged(); };
-            System.Windows.Input.CommandManager.RequerySuggested += this.requerySave;
 
             // The commands' CanExecute is asked again whenever WPF re-queries its own commands.
             this.requerySuggested = (s, e) => RaiseCanExecuteChanged();
