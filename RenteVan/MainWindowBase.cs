@@ -13,6 +13,7 @@ namespace RenteVan
         public MainWindowBase()
         {
             this.ShowMeun = true;
+            NotifyAlert.Register(this);
             this.Loaded += (d, e) =>
             {
                 if (notifyIcon == null)
