@@ -9,8 +9,12 @@ using System.Windows.Data;
 
 namespace RenteVan.Protect.ViewModel
 {
-	public class AsveModeViewMode : DialogViewModel
+	public class AsveModeViewMode : DialogViewModel, ISupportShortcutSet
 	{
+		public RelayCommand<object> ShortcutsLoadCommand { get; set; }
+		public RelayCommand ShortcutsPowerClickCommand { get; set; }
+		public Binding ShortcutsPowerDateBinding { get; set; }
+
 		/// <summary>
 		/// The <see cref="AsveModePower" /> property's name.
 		/// </summary>

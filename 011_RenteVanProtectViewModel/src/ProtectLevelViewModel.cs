@@ -1,7 +1,6 @@
 using System.Windows.Data;
 using GalaSoft.MvvmLight.Command;
 using RenteVan.Mvvm;
-using ECR = JRpc.J_Rpc.RpcECR;
 
 namespace RenteVan.Protect.ViewModel
 {
