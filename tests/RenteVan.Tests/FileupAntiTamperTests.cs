@@ -39,7 +39,7 @@ namespace RenteVan.Tests
         [Fact]
         public void Fileup_AddedRuleIsListedThenDeleted()
         {
-            var hids = new[] { "fileup-add" };
+            var hids = TestServer.Select("fileup-add").hids;
             var item = new WebAntiFileUpInfo_UI { path = @"D:\www\upload", filt_ext = new[] { "asp", "php" } };
             var ap = new AsveSecModelControl();
             Assert.True(Await(h => ap.set_anti_fileup_rule_end += h, () => ap.call_set_anti_fileup_rule_async(hids, PubliResource.Convert(item), null)));
@@ -57,7 +57,7 @@ namespace RenteVan.Tests
         [Fact]
         public void Fileup_EditSendsCopyAndReplacesRuleOnSamePath()
         {
-            var hids = new[] { "fileup-edit" };
+            var hids = TestServer.Select("fileup-edit").hids;
             var row = new WebAntiFileUpInfo_UI { path = @"D:\www\up", filt_ext = new[] { "asp" } };
             var ap = new AsveSecModelControl();
             Await(h => ap.set_anti_fileup_rule_end += h, () => ap.call_set_anti_fileup_rule_async(hids, PubliResource.Convert(row), null));
@@ -74,7 +74,7 @@ namespace RenteVan.Tests
         [Fact]
         public void AntiTamper_EditedExclusionsReplaceRuleThenDeleteAll()
         {
-            var hids = new[] { "tamper-edit" };
+            var hids = TestServer.Select("tamper-edit").hids;
             var sub = new SubWebAnti { AllowCreate = true, IsFolder = true, WebAntiPath = @"D:\site\*", SubItems = new ObservableCollection<string> { @"D:\site\cache\*" } };
             var control = new AsveSecModelControl();
             Await(h => control.add_anti_tamper_rule2_end += h, () => control.call_add_anti_tamper_rule2_async(hids,
@@ -103,7 +103,7 @@ namespace RenteVan.Tests
         [Fact]
         public void AntiTamper_ServerWithoutExtensionRefusesWithErrServerInhExt()
         {
-            var hids = new[] { "tamper-noext" };
+            var hids = TestServer.Select("tamper-noext").hids;
             lock (Agent.Sync)
                 Agent.Server(hids)["web_anti_tamper_ext"] = false;
 

@@ -83,9 +83,9 @@ namespace RenteVan.Tests
             Assert.False(vm.IsIISFilter);
             Assert.True(vm.IsApacheFilter);
 
+            // The install answers on its own; each reload asks the agent again.
             vm.InstallIIS();
-            vm.AsyncLoaded();
-            TestServer.Until(() => vm.IsIISFilter == true);
+            TestServer.Until(() => { vm.AsyncLoaded(); Thread.Sleep(100); return vm.IsIISFilter == true; });
 
             JResult result = null;
             vm.InstallTengine(r => result = r);
