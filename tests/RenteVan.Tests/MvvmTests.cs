@@ -130,8 +130,8 @@ namespace RenteVan.Tests
             TestServer.Select("compute");
             var vm = ComputeInfoViewModel.CreateInstance();
             var info = JRpc.Agent.Template["base_info"];
-            TestServer.Until(() => vm.CPU == (string)info["cpu"]);
-            Assert.Equal("16.0 GB", vm.Memory);
+            TestServer.Until(() => vm.Memory == "16.0 GB");
+            Assert.Equal((string)info["cpu"], vm.CPU);
             Assert.Equal((string)info["os_version"], vm.OS);
             Assert.Null(ComputeInfoViewModel.CreateInstance(""));
         }
