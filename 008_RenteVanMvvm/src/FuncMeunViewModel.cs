@@ -265,6 +265,7 @@ namespace RenteVan.Mvvm
 
         private void CreateMeunEx()
         {
+            // The menu images are not shipped, so ImgSource stays empty.
             MachineInfo tmp_server = CommonResource.GetServer(this.machineId);
             if (this.CacheLstMenu == null)
                 this.CacheLstMenu = new List<FunctionInfo>();
@@ -277,7 +278,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.HomePage.ToString(),
                 FuncName = "首页",
                 FType = FunctionType.HomePage,
-                ImgSource = new BitmapImage(new System.Uri(PublicResource.JClientOEM.HomeImgUrl)),
+                ImgSource = null,
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -287,7 +288,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Web.ToString(),
                 FuncName = "网站防护",
                 FType = FunctionType.Web,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/web.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -298,7 +299,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站漏洞防护",
                 FuncDesc = "防止黑客通过Web服务器或Web应用程序的漏洞入侵服务器",
                 FType = FunctionType.Web_Security,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/loudongfanghu.png", System.UriKind.Relative)),
+                ImgSource = null,
                 XmlPath = @"script/rentevan_config_web_secure.xml",
                 SystemTypeValue = (int)VSystemType.Web_Vuldefense
             });
@@ -309,7 +310,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站权限控制",
                 FuncDesc = "限制Web服务器对系统资源的访问能力，降低网页木马（WebShell）带来的威胁",
                 FType = FunctionType.Web_Components,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/anquanshaxiang.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SystemTypeValue = (int)VSystemType.Web_Authstrictor
             });
             this.CacheLstMenu.Add(new FunctionInfo
@@ -319,7 +320,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站后台防护",
                 FuncDesc = "防止黑客暴力猜测网站后台，网站的运营或运维人员可以通过自定义的后台地址访问网站后台，直接访问原始后台地址将被禁止",
                 FType = FunctionType.Web_Redirect,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/houtaifanghu.png", System.UriKind.Relative)),
+                ImgSource = null,
                 XmlPath = @"script/rentevan_config_web_redirect.xml",
                 SystemTypeValue = (int)VSystemType.Web_Redirect
             });
@@ -330,7 +331,7 @@ namespace RenteVan.Mvvm
                 FuncName = "文件上传防护",
                 FuncDesc = "只允许网站用户将指定类型的文件上传到网站服务器",
                 FType = FunctionType.Web_Fileup,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/shangchuanfanghu.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SystemTypeValue = (int)VSystemType.Web_Fileup
             });
             // The display name depends on SystemVer, while the key and type stay the same, so
@@ -342,7 +343,7 @@ namespace RenteVan.Mvvm
                 FuncName = PublicResource.SystemVer == "1" ? "文件防篡改" : "暗链挂马防护",
                 FuncDesc = "驱动级网页防篡改，保护网站目录下的文件不被修改",
                 FType = FunctionType.Web_AntiTamper,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/guamafanghu.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SystemTypeValue = (int)VSystemType.Web_AntiTamper
             });
 
@@ -352,7 +353,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Web_WordFilter_Header.ToString(),
                 FuncName = "敏感词过滤",
                 FType = FunctionType.Web_WordFilter_Header,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/web_wordfilter.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
             this.CacheLstMenu.Add(new FunctionInfo
@@ -362,7 +363,7 @@ namespace RenteVan.Mvvm
                 FuncName = "敏感词过滤",
                 FuncDesc = "防止用户提交或浏览色情、反动、暴力等敏感词汇，避免法律风险",
                 FType = FunctionType.Web_WordFilter,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/neirongguolv.png", System.UriKind.Relative)),
+                ImgSource = null,
                 XmlPath = @"script/rentevan_config_web_sensitive.xml",
                 SystemTypeValue = (int)VSystemType.Web_Sensitive
             });
@@ -373,7 +374,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Web_Flow.ToString(),
                 FuncName = "流量防护",
                 FType = FunctionType.Web_Flow,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/flow.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -383,7 +384,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Web_Flow_CC_Header.ToString() ,
                 FuncName = "抗CC攻击",
                 FType = FunctionType.Web_Flow_CC_Header,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/web_cc.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
             this.CacheLstMenu.Add(new FunctionInfo
@@ -393,7 +394,7 @@ namespace RenteVan.Mvvm
                 FuncName = "抗CC攻击",
                 FuncDesc = "智能检测并防御CC攻击，保证网站正常服务能力",
                 FType = FunctionType.Web_Flow_CC,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/FlowPage/CC.png", System.UriKind.Relative)),
+                ImgSource = null,
                 XmlPath = @"script/rentevan_config_web_cc.xml",
                 SystemTypeValue = (int)VSystemType.Web_NetCC
             });
@@ -404,7 +405,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站防盗链",
                 FuncDesc = "禁止网站的图片、视频资源等内容被非法盗用，保护网站资源及带宽",
                 FType = FunctionType.Web_Flow_Leech,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/FlowPage/fangdaolian.png", System.UriKind.Relative)),
+                ImgSource = null,
                 XmlPath = @"script/rentevan_config_web_leech.xml",
                 SystemTypeValue = (int)VSystemType.Web_Leech
             });
@@ -415,7 +416,7 @@ namespace RenteVan.Mvvm
                 FuncName = "多线程下载",
                 FuncDesc = "防止迅雷等多线程下载工具采用多线程机制下载网站资源，避免单个用户占用过多带宽资源",
                 FType = FunctionType.Web_Flow_MultiDown,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/FlowPage/duoxianchen.png", System.UriKind.Relative)),
+                ImgSource = null,
                 XmlPath = @"script/rentevan_config_web_multi_down.xml",
                 SystemTypeValue = (int)VSystemType.Web_MultiDown
             });
@@ -426,7 +427,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.System.ToString() ,
                 FuncName = "登录防护",
                 FType = FunctionType.System,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/loginProtect.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -439,7 +440,7 @@ namespace RenteVan.Mvvm
                 FuncName = "登录防护",
                 FuncDesc = string.Format("通过增强{0}远程桌面的登录认证方式来防止非法用户入侵服务器", tmp_server==null || tmp_server.ServerOS== OSType.ePLANTFORM_WINDOWS ? "Windows":"Linux"),
                 FType = FunctionType.System_Login,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/SystemPage/denglufanghu.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SystemTypeValue = (int)VSystemType.LoginDefense
             });
             this.CacheLstMenu.Add(new FunctionInfo
@@ -448,7 +449,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.System_RenteVan.ToString(),
                 FuncName = "云锁自身防护",
                 FType = FunctionType.System_RenteVan,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/SystemPage/denglufanghu.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SystemTypeValue = (int)VSystemType.SystemItself
             });
             // The description depends on SystemVer and the server OS. When SystemVer is "1" it is
@@ -467,7 +468,7 @@ namespace RenteVan.Mvvm
                   : "<FlowDocument xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\"><Paragraph>操作系统加固后，将<Bold Foreground=\"Red\">禁止</Bold>以下操作：<LineBreak/>(1)修改passwd及shadow文件;<LineBreak/>(2)添加系统自启动项;<LineBreak/>(3)在系统目录下创建及修改可执行文件;<LineBreak/>(4)临时目录执行脚本及二进制文件;<LineBreak/>如果您有以上需求，可暂时关闭操作系统加固。</Paragraph></FlowDocument>"
                   ),
                 FType = FunctionType.System_OS,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/SystemPage/caozuoxitongfanghu.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SystemTypeValue = (int)VSystemType.Firewall
             });
             
@@ -477,7 +478,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Optimization.ToString() ,
                 FuncName = "系统优化",
                 FType = FunctionType.Optimization,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/opt.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -488,7 +489,7 @@ namespace RenteVan.Mvvm
                 FuncName = "服务器优化",
                 FuncDesc = "智能分析您的服务器，提高系统安全及性能",
                 FType = FunctionType.Opt_System,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/anquanyouhua.png", System.UriKind.Relative))
+                ImgSource = null
             });
             this.CacheLstMenu.Add(new FunctionInfo
             {
@@ -497,7 +498,7 @@ namespace RenteVan.Mvvm
                 FuncName = "服务器漏洞修复",
                 FuncDesc = "漏洞是指操作系统或软件中存在的缺陷，安装补丁可以有效防止他人利用漏洞入侵您的服务器。",
                 FType = FunctionType.Opt_ServerLeak,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/anquanyouhua.png", System.UriKind.Relative))
+                ImgSource = null
             });
 
             this.CacheLstMenu.Add(new FunctionInfo
@@ -506,7 +507,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Monitor.ToString() ,
                 FuncName = "安全监控",
                 FType = FunctionType.Monitor,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/monitor.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -517,7 +518,7 @@ namespace RenteVan.Mvvm
                 FuncName = "系统资源监控",
                 FuncDesc = "实时展示并监控系统CPU、内存、磁盘、网络IO等资源的状态值，并在超过指定阀值时报警",
                 FType = FunctionType.Monitor_System,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/MonitorPage/system.png", System.UriKind.Relative))
+                ImgSource = null
             });
             this.CacheLstMenu.Add(new FunctionInfo
             {
@@ -526,7 +527,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站性能监控",
                 FuncDesc = "实时展示并监控WEB服务器的CPU及使用情况、以及网络的并发连接数、吞吐量、并在超过指定阀值时警报",
                 FType = FunctionType.Monitor_Web,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/MonitorPage/web.png", System.UriKind.Relative))
+                ImgSource = null
             });
 
             this.CacheLstMenu.Add(new FunctionInfo
@@ -536,7 +537,7 @@ namespace RenteVan.Mvvm
                 FuncName = "安全日志",
                 FuncDesc = "安全日志查询",
                 FType = FunctionType.Log,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/log.png", System.UriKind.Relative)),
+                ImgSource = null,
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -547,7 +548,7 @@ namespace RenteVan.Mvvm
                 FuncName = "防护日志",
                 FuncDesc = "防护日志查询",
                 FType = FunctionType.Log_Protect,
-                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/AuditPage/fanghu.png", System.UriKind.Relative))
+                ImgSource = null
             });
 
         }
