@@ -265,7 +265,6 @@ namespace RenteVan.Mvvm
 
         private void CreateMeunEx()
         {
-            // The menu images are not shipped, so ImgSource stays empty.
             MachineInfo tmp_server = CommonResource.GetServer(this.machineId);
             if (this.CacheLstMenu == null)
                 this.CacheLstMenu = new List<FunctionInfo>();
@@ -278,7 +277,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.HomePage.ToString(),
                 FuncName = "首页",
                 FType = FunctionType.HomePage,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri(PublicResource.JClientOEM.HomeImgUrl)),
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -288,7 +287,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Web.ToString(),
                 FuncName = "网站防护",
                 FType = FunctionType.Web,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/web.png", System.UriKind.Relative)),
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -299,7 +298,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站漏洞防护",
                 FuncDesc = "防止黑客通过Web服务器或Web应用程序的漏洞入侵服务器",
                 FType = FunctionType.Web_Security,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/loudongfanghu.png", System.UriKind.Relative)),
                 XmlPath = @"script/rentevan_config_web_secure.xml",
                 SystemTypeValue = (int)VSystemType.Web_Vuldefense
             });
@@ -310,7 +309,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站权限控制",
                 FuncDesc = "限制Web服务器对系统资源的访问能力，降低网页木马（WebShell）带来的威胁",
                 FType = FunctionType.Web_Components,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/anquanshaxiang.png", System.UriKind.Relative)),
                 SystemTypeValue = (int)VSystemType.Web_Authstrictor
             });
             this.CacheLstMenu.Add(new FunctionInfo
@@ -320,7 +319,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站后台防护",
                 FuncDesc = "防止黑客暴力猜测网站后台，网站的运营或运维人员可以通过自定义的后台地址访问网站后台，直接访问原始后台地址将被禁止",
                 FType = FunctionType.Web_Redirect,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/houtaifanghu.png", System.UriKind.Relative)),
                 XmlPath = @"script/rentevan_config_web_redirect.xml",
                 SystemTypeValue = (int)VSystemType.Web_Redirect
             });
@@ -331,7 +330,7 @@ namespace RenteVan.Mvvm
                 FuncName = "文件上传防护",
                 FuncDesc = "只允许网站用户将指定类型的文件上传到网站服务器",
                 FType = FunctionType.Web_Fileup,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/shangchuanfanghu.png", System.UriKind.Relative)),
                 SystemTypeValue = (int)VSystemType.Web_Fileup
             });
             // The display name depends on SystemVer, while the key and type stay the same, so
@@ -343,7 +342,7 @@ namespace RenteVan.Mvvm
                 FuncName = PublicResource.SystemVer == "1" ? "文件防篡改" : "暗链挂马防护",
                 FuncDesc = "驱动级网页防篡改，保护网站目录下的文件不被修改",
                 FType = FunctionType.Web_AntiTamper,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/guamafanghu.png", System.UriKind.Relative)),
                 SystemTypeValue = (int)VSystemType.Web_AntiTamper
             });
 
@@ -353,7 +352,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Web_WordFilter_Header.ToString(),
                 FuncName = "敏感词过滤",
                 FType = FunctionType.Web_WordFilter_Header,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/web_wordfilter.png", System.UriKind.Relative)),
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
             this.CacheLstMenu.Add(new FunctionInfo
@@ -363,7 +362,7 @@ namespace RenteVan.Mvvm
                 FuncName = "敏感词过滤",
                 FuncDesc = "防止用户提交或浏览色情、反动、暴力等敏感词汇，避免法律风险",
                 FType = FunctionType.Web_WordFilter,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/WebPage/neirongguolv.png", System.UriKind.Relative)),
                 XmlPath = @"script/rentevan_config_web_sensitive.xml",
                 SystemTypeValue = (int)VSystemType.Web_Sensitive
             });
@@ -374,7 +373,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Web_Flow.ToString(),
                 FuncName = "流量防护",
                 FType = FunctionType.Web_Flow,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/flow.png", System.UriKind.Relative)),
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -384,7 +383,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Web_Flow_CC_Header.ToString() ,
                 FuncName = "抗CC攻击",
                 FType = FunctionType.Web_Flow_CC_Header,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/web_cc.png", System.UriKind.Relative)),
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
             this.CacheLstMenu.Add(new FunctionInfo
@@ -394,7 +393,7 @@ namespace RenteVan.Mvvm
                 FuncName = "抗CC攻击",
                 FuncDesc = "智能检测并防御CC攻击，保证网站正常服务能力",
                 FType = FunctionType.Web_Flow_CC,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/FlowPage/CC.png", System.UriKind.Relative)),
                 XmlPath = @"script/rentevan_config_web_cc.xml",
                 SystemTypeValue = (int)VSystemType.Web_NetCC
             });
@@ -405,7 +404,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站防盗链",
                 FuncDesc = "禁止网站的图片、视频资源等内容被非法盗用，保护网站资源及带宽",
                 FType = FunctionType.Web_Flow_Leech,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/FlowPage/fangdaolian.png", System.UriKind.Relative)),
                 XmlPath = @"script/rentevan_config_web_leech.xml",
                 SystemTypeValue = (int)VSystemType.Web_Leech
             });
@@ -416,7 +415,7 @@ namespace RenteVan.Mvvm
                 FuncName = "多线程下载",
                 FuncDesc = "防止迅雷等多线程下载工具采用多线程机制下载网站资源，避免单个用户占用过多带宽资源",
                 FType = FunctionType.Web_Flow_MultiDown,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/FlowPage/duoxianchen.png", System.UriKind.Relative)),
                 XmlPath = @"script/rentevan_config_web_multi_down.xml",
                 SystemTypeValue = (int)VSystemType.Web_MultiDown
             });
@@ -427,7 +426,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.System.ToString() ,
                 FuncName = "登录防护",
                 FType = FunctionType.System,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/loginProtect.png", System.UriKind.Relative)),
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -440,7 +439,7 @@ namespace RenteVan.Mvvm
                 FuncName = "登录防护",
                 FuncDesc = string.Format("通过增强{0}远程桌面的登录认证方式来防止非法用户入侵服务器", tmp_server==null || tmp_server.ServerOS== OSType.ePLANTFORM_WINDOWS ? "Windows":"Linux"),
                 FType = FunctionType.System_Login,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/SystemPage/denglufanghu.png", System.UriKind.Relative)),
                 SystemTypeValue = (int)VSystemType.LoginDefense
             });
             this.CacheLstMenu.Add(new FunctionInfo
@@ -449,7 +448,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.System_RenteVan.ToString(),
                 FuncName = "云锁自身防护",
                 FType = FunctionType.System_RenteVan,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/SystemPage/denglufanghu.png", System.UriKind.Relative)),
                 SystemTypeValue = (int)VSystemType.SystemItself
             });
             // The description depends on SystemVer and the server OS. When SystemVer is "1" it is
@@ -468,7 +467,7 @@ namespace RenteVan.Mvvm
                   : "<FlowDocument xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\"><Paragraph>操作系统加固后，将<Bold Foreground=\"Red\">禁止</Bold>以下操作：<LineBreak/>(1)修改passwd及shadow文件;<LineBreak/>(2)添加系统自启动项;<LineBreak/>(3)在系统目录下创建及修改可执行文件;<LineBreak/>(4)临时目录执行脚本及二进制文件;<LineBreak/>如果您有以上需求，可暂时关闭操作系统加固。</Paragraph></FlowDocument>"
                   ),
                 FType = FunctionType.System_OS,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/SystemPage/caozuoxitongfanghu.png", System.UriKind.Relative)),
                 SystemTypeValue = (int)VSystemType.Firewall
             });
             
@@ -478,7 +477,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Optimization.ToString() ,
                 FuncName = "系统优化",
                 FType = FunctionType.Optimization,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/opt.png", System.UriKind.Relative)),
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -489,7 +488,7 @@ namespace RenteVan.Mvvm
                 FuncName = "服务器优化",
                 FuncDesc = "智能分析您的服务器，提高系统安全及性能",
                 FType = FunctionType.Opt_System,
-                ImgSource = null
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/anquanyouhua.png", System.UriKind.Relative))
             });
             this.CacheLstMenu.Add(new FunctionInfo
             {
@@ -498,7 +497,7 @@ namespace RenteVan.Mvvm
                 FuncName = "服务器漏洞修复",
                 FuncDesc = "漏洞是指操作系统或软件中存在的缺陷，安装补丁可以有效防止他人利用漏洞入侵您的服务器。",
                 FType = FunctionType.Opt_ServerLeak,
-                ImgSource = null
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/anquanyouhua.png", System.UriKind.Relative))
             });
 
             this.CacheLstMenu.Add(new FunctionInfo
@@ -507,7 +506,7 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.Monitor.ToString() ,
                 FuncName = "安全监控",
                 FType = FunctionType.Monitor,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/monitor.png", System.UriKind.Relative)),
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -518,7 +517,7 @@ namespace RenteVan.Mvvm
                 FuncName = "系统资源监控",
                 FuncDesc = "实时展示并监控系统CPU、内存、磁盘、网络IO等资源的状态值，并在超过指定阀值时报警",
                 FType = FunctionType.Monitor_System,
-                ImgSource = null
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/MonitorPage/system.png", System.UriKind.Relative))
             });
             this.CacheLstMenu.Add(new FunctionInfo
             {
@@ -527,7 +526,7 @@ namespace RenteVan.Mvvm
                 FuncName = "网站性能监控",
                 FuncDesc = "实时展示并监控WEB服务器的CPU及使用情况、以及网络的并发连接数、吞吐量、并在超过指定阀值时警报",
                 FType = FunctionType.Monitor_Web,
-                ImgSource = null
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/MonitorPage/web.png", System.UriKind.Relative))
             });
 
             this.CacheLstMenu.Add(new FunctionInfo
@@ -537,7 +536,7 @@ namespace RenteVan.Mvvm
                 FuncName = "安全日志",
                 FuncDesc = "安全日志查询",
                 FType = FunctionType.Log,
-                ImgSource = null,
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/Menu/log.png", System.UriKind.Relative)),
                 SubItems = new ObservableCollection<FunctionInfo>()
             });
 
@@ -548,7 +547,7 @@ namespace RenteVan.Mvvm
                 FuncName = "防护日志",
                 FuncDesc = "防护日志查询",
                 FType = FunctionType.Log_Protect,
-                ImgSource = null
+                ImgSource = new BitmapImage(new System.Uri("/RenteVan;component/Image/AuditPage/fanghu.png", System.UriKind.Relative))
             });
 
         }
