@@ -137,7 +137,7 @@ namespace RenteVan.Login
 
             // Failures arrive with the error code in Target rather than in the notification text;
             // msg is the text shown for every branch below.
-            ECR eCode = (ECR)notify_msg.Target;
+            ECR eCode = notify_msg.Target as ECR;
             string msg = eCode.Desc();
 
 

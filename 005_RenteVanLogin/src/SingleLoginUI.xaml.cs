@@ -152,7 +152,7 @@ namespace RenteVan.Login
         {
             // The failure message carries an ECR in Target; the cases below are checked in order
             // and the first match decides the display.
-            ECR ecr = (ECR)notify_msg.Target;
+            ECR ecr = notify_msg.Target as ECR;
             string msg = ecr.Desc();
             if (ecr.Equals(ec.T_M_SERVER_AGENT.M_LISTEN_MODULE.C_LOGIN_VERIFY.e.E_IP_ERROR))
             {
