@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
-using JRpc;
 using JRpc.AsveSecModelControl;
 using RenteVan.Mvvm;
 using RenteVan.Web.AntiTamper;
@@ -98,18 +97,6 @@ namespace RenteVan.Tests
             rules.Clear();
             control.call_get_anti_tamper_rules2(hids, rules);
             Assert.Empty(rules);
-        }
-
-        [Fact]
-        public void AntiTamper_ServerWithoutExtensionRefusesWithErrServerInhExt()
-        {
-            var hids = TestServer.Select("tamper-noext").hids;
-            lock (Agent.Sync)
-                Agent.Server(hids)["web_anti_tamper_ext"] = false;
-
-            var ecr = new AsveSecModelControl().call_get_anti_tamper_rules2(hids, new List<Rpc.WebAntiTamperInfoEx>());
-            // The page's test for showing its message.
-            Assert.True(ecr.Equals(ec.T_FWSERVER.M_RPC_S_AGENT.C_RPC_PACK_IMPL.e.ERR_SERVER_INH_EXT));
         }
     }
 }

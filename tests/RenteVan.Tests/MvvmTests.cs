@@ -50,8 +50,8 @@ namespace RenteVan.Tests
         [Fact]
         public void Login_RightPasswordConnects_WrongOneFailsWithLoginError()
         {
-            Assert.True(Login("10.0.0.1", null, null));
-            Assert.Equal(ec.E_LOGIN_FAILED, Login("10.0.0.1", null, "wrong"));
+            Assert.True(Login("login-server", null, null));
+            Assert.Equal(ec.E_LOGIN_FAILED, Login("login-server", null, "wrong"));
         }
 
         [Fact]
