@@ -66,8 +66,12 @@ namespace RenteVan.Mvvm
                     continue;
                 }
 
+                // 组合框的选中项由功能模块的 IXmlConfigBinding 绑定
+                if (element is ComboBox)
+                    continue;
+
                 binding.XPath = string.Format("//config/{0}/item", node.Name);
-                if (element is ItemsControl && !(element is ComboBox))
+                if (element is ItemsControl)
                 {
                     BindingOperations.SetBinding(element, ItemsControl.ItemsSourceProperty, binding);
                     continue;
