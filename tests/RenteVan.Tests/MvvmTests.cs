@@ -79,9 +79,9 @@ namespace RenteVan.Tests
             var server = TestServer.Select("filter");
             var vm = ServerFilterViewModel.CreateInstance(server);
             vm.AsyncLoaded();
-            TestServer.Until(() => !string.IsNullOrEmpty(vm.IISVersion) && !string.IsNullOrEmpty(vm.ApacheVersion));
+            // Each flag is answered after its version, so wait for the flags themselves.
+            TestServer.Until(() => vm.IsIISFilter != null && vm.IsApacheFilter == true);
             Assert.False(vm.IsIISFilter);
-            Assert.True(vm.IsApacheFilter);
 
             // The install answers on its own; each reload asks the agent again.
             vm.InstallIIS();
@@ -117,7 +117,7 @@ namespace RenteVan.Tests
             var server = TestServer.Select("sites-linux", OSType.ePLANTFORM_LINUX);
             var filter = ServerFilterViewModel.CreateInstance(server);
             filter.AsyncLoaded();
-            TestServer.Until(() => !string.IsNullOrEmpty(filter.IISVersion));
+            TestServer.Until(() => !string.IsNullOrEmpty(filter.IISVersion) && !string.IsNullOrEmpty(filter.NginxVersion));
 
             var vm = WebSiteViewModel.CreateInstance(server);
             TestServer.Until(() => vm.IsGetSitesAsync() && vm.CacheWebSites.Count > 0);
