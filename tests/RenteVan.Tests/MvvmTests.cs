@@ -85,7 +85,7 @@ namespace RenteVan.Tests
 
             // The install answers on its own; each reload asks the agent again.
             vm.InstallIIS();
-            TestServer.Until(() => { vm.AsyncLoaded(); Thread.Sleep(100); return vm.IsIISFilter == true; });
+            TestServer.Until(() => { vm.AsyncLoaded(); TestServer.Until(() => vm.IsIISFilter != null); return vm.IsIISFilter == true; });
 
             JResult result = null;
             vm.InstallTengine(r => result = r);
