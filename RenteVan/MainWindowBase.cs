@@ -28,6 +28,11 @@ namespace RenteVan
             DialogHelper.ShowDialog(null, new JSystemSetting(), this, null);
         }
 
+        protected override void ShowAbout()
+        {
+            MessageBox.Show(this, PublicResource.DefaultTitle + "\r\n版本：" + CommonResource.GetClientVer(), PublicResource.DefaultTitle);
+        }
+
         protected override void OnBaseCloseing()
         {
             if (MessageBox.Show(this, "您确定要退出" + PublicResource.DefaultTitle + "吗？", MessageBoxButton.OKCancel, "", "") == MessageBoxResult.Cancel)

@@ -36,7 +36,7 @@ namespace RenteVan
                 return;
             owner.Dispatcher.BeginInvoke(new System.Action(() =>
             {
-                items.ForEach(A => lines.Insert(0, string.Format("{0}  {1}  {2}  {3}", A.time, A.type, A.desc, string.IsNullOrEmpty(A.propose) ? A.from : A.propose)));
+                items.ForEach(A => lines.Insert(0, string.Format("{0}  {1}  {2}  {3}  {4}", A.time, A.from, A.type, A.desc, A.propose)));
                 if (window == null)
                 {
                     window = new Window { Title = "告警", Width = 460, Height = 260, Owner = owner, ShowActivated = false, Content = new ListBox { ItemsSource = lines } };

@@ -296,7 +296,30 @@ namespace RenteVan.Mvvm
             if (!string.IsNullOrEmpty(OKContent)) { msg.btnOK.Content = OKContent; }
             if (!string.IsNullOrEmpty(CancelContent)) { msg.btnCancel.Content = CancelContent; }
 
-            // The state pictures (image/Controls/*48.png) are not shipped, so imgState stays blank.
+            //设置窗口图片
+            if (icon == MessageBoxImage.Hand)
+                msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/error48.png", UriKind.Absolute));
+            else if (icon == MessageBoxImage.Question)
+                msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/question48.png", UriKind.Absolute));
+            else if (icon == MessageBoxImage.Exclamation)
+                msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/warning48.png", UriKind.Absolute));
+            else if (icon != MessageBoxImage.None)
+                msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/information48.png", UriKind.Absolute));
+
+            // Without an icon the picture follows the buttons: information for OK alone and
+            // question for every other set. Error, Stop and Hand share one enum value, as do
+            // Warning and Exclamation, so the checks above also cover those aliases.
+            if (icon == MessageBoxImage.None)
+            {
+                if (button == MessageBoxButton.OK)
+                {
+                    msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/information48.png", UriKind.Absolute));
+                }
+                else
+                {
+                    msg.imgState.Source = new BitmapImage(new Uri("pack://application:,,,/image/Controls/question48.png", UriKind.Absolute));
+                }
+            }
 
             //显示窗口
             msg.ShowDialog();

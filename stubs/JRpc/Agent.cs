@@ -3,10 +3,12 @@
 // agent-data.json, copied per server on first use; calls change that copy. Not the real agent;
 // see README.md (stubs/).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
 namespace JRpc
@@ -89,24 +91,52 @@ namespace JRpc
             }
         }
 
+        static readonly BlockingCollection<Action> replies = new BlockingCollection<Action>();
+
+        static Agent()
+        {
+            new Thread(() =>
+            {
+                foreach (Action answer in replies.GetConsumingEnumerable())
+                {
+                    try
+                    {
+                        answer();
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.WriteLine("reply handler failed: " + ex);
+                    }
+                }
+            }) { IsBackground = true, Name = "agent replies" }.Start();
+        }
+
         /// <summary>
-        /// Answers on a worker thread, as a reply from the network would arrive; the answer locks
-        /// Sync itself. An exception thrown by a client's handler is logged, as the RPC library's
-        /// reply thread would, and does not end the process.
+        /// Answers on the reply thread, one answer at a time in the order they come, as the RPC
+        /// library hands over what arrives from the network; the answer locks Sync itself. An
+        /// exception thrown by a client's handler is logged, as that thread would, and does not
+        /// end the process.
         /// </summary>
         public static void Reply(Action answer)
         {
-            ThreadPool.QueueUserWorkItem(_ =>
+            replies.Add(answer);
+        }
+
+        /// <summary>
+        /// Runs a long job (a scan, a repair) on the reply thread a piece at a time: each number
+        /// the job yields is a pause in milliseconds, waited off that thread so that other answers
+        /// are not held up meanwhile.
+        /// </summary>
+        public static void Paced(IEnumerable<int> job)
+        {
+            IEnumerator<int> pieces = job.GetEnumerator();
+            Action next = null;
+            next = () =>
             {
-                try
-                {
-                    answer();
-                }
-                catch (Exception ex)
-                {
-                    Trace.WriteLine("reply handler failed: " + ex);
-                }
-            });
+                if (pieces.MoveNext())
+                    Task.Delay(pieces.Current).ContinueWith(_ => Reply(next));
+            };
+            Reply(next);
         }
     }
 }

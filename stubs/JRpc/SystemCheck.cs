@@ -2,8 +2,8 @@
 // their findings ("system_check" in agent-data.json). A check hands out one item at a time and can
 // be stopped (per server, "system_check_state"). Not the real library; see README.md (stubs/).
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace JRpc.SystemCheck
@@ -45,21 +45,23 @@ namespace JRpc.SystemCheck
         /// <summary>Checks the items, one per start_system_check event, until done or finished by call_finish_system_check_async.</summary>
         public void call_start_system_check_async(string[] hids, object user_param = null)
         {
-            Agent.Reply(() =>
+            Agent.Paced(StartSystemCheck(hids, user_param));
+        }
+
+        IEnumerable<int> StartSystemCheck(string[] hids, object user_param)
+        {
+            SetCancel(hids, false);
+            foreach (SystemCheckResult item in Items(hids))
             {
-                SetCancel(hids, false);
-                foreach (SystemCheckResult item in Items(hids))
+                yield return JRpc.WebScan.WebScan.ItemPause;
+                lock (Agent.Sync)
                 {
-                    Thread.Sleep(JRpc.WebScan.WebScan.ItemPause);
-                    lock (Agent.Sync)
-                    {
-                        if ((bool)Agent.Section<JObject>(hids, "system_check_state")["cancel"])
-                            break;
-                    }
-                    start_system_check?.Invoke(new[] { item }, ECR.OK, user_param);
+                    if ((bool)Agent.Section<JObject>(hids, "system_check_state")["cancel"])
+                        break;
                 }
-                start_system_check_end?.Invoke(ECR.OK, user_param);
-            });
+                start_system_check?.Invoke(new[] { item }, ECR.OK, user_param);
+            }
+            start_system_check_end?.Invoke(ECR.OK, user_param);
         }
 
         /// <summary>Stops a running check.</summary>

@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace JRpc.Vulfix
@@ -95,15 +94,17 @@ namespace JRpc.Vulfix
         /// <summary>Scans the server; the lists then hold what it found.</summary>
         public void call_scanVul_async(string[] hids, object user_param = null)
         {
-            Agent.Reply(() =>
+            Agent.Paced(ScanVul(hids, user_param));
+        }
+
+        IEnumerable<int> ScanVul(string[] hids, object user_param)
+        {
+            yield return 500;
+            lock (Agent.Sync)
             {
-                Thread.Sleep(500);
-                lock (Agent.Sync)
-                {
-                    State(hids)["engine"] = ScanningEnd;
-                }
-                scanVul_end?.Invoke(ECR.OK, user_param);
-            });
+                State(hids)["engine"] = ScanningEnd;
+            }
+            scanVul_end?.Invoke(ECR.OK, user_param);
         }
 
         public void call_getSysVuls_async(string[] hids, object user_param = null)
@@ -149,41 +150,49 @@ namespace JRpc.Vulfix
         /// <summary>Downloads and installs the missing patches of ids, reporting each step.</summary>
         public void call_repairVuls_async(string[] hids, uint[] ids, uint[] ids2, object user_param = null)
         {
-            Agent.Reply(() =>
+            Agent.Paced(RepairVuls(hids, ids, user_param));
+        }
+
+        IEnumerable<int> RepairVuls(string[] hids, uint[] ids, object user_param)
+        {
+            ECR result = ec.E_NOT_FOUND;
+            foreach (uint id in ids ?? new uint[0])
             {
-                ECR result = ec.E_NOT_FOUND;
-                foreach (uint id in ids ?? new uint[0])
+                JObject vul;
+                lock (Agent.Sync)
                 {
-                    JObject vul;
-                    lock (Agent.Sync)
-                    {
-                        vul = List(hids, "missing").OfType<JObject>().FirstOrDefault(v => (uint)v["nID"] == id);
-                    }
-                    if (vul == null)
-                        continue;
-                    ulong size = (ulong)vul["nPatchSize"];
-                    Step(hids, id, DownloadBegin, 0, user_param);
-                    if (string.IsNullOrEmpty((string)vul["strDownUrl"]))
-                    {
-                        Step(hids, id, DownloadError, 0, user_param);
-                        result = ec.E_FAILED;
-                        continue;
-                    }
-                    Step(hids, id, DownloadProcess, size / 2, user_param);
-                    Step(hids, id, DownloadEnd, size, user_param);
-                    Step(hids, id, InstallBegin, 0, user_param);
-                    lock (Agent.Sync)
-                    {
-                        Move(hids, "missing", null, new[] { id });
-                        List(hids, "installed").Add(new JObject { ["nID"] = id, ["strName"] = vul["strName"], ["strWebPage"] = vul["strWebPage"], ["strInstallDate"] = DateTime.Now.ToString("yyyy-MM-dd") });
-                        State(hids)["engine"] = RepairingEnd;
-                    }
-                    Step(hids, id, InstallEnd, 0, user_param);
-                    if (result.Code != ec.E_FAILED.Code)
-                        result = ECR.OK;
+                    vul = List(hids, "missing").OfType<JObject>().FirstOrDefault(v => (uint)v["nID"] == id);
                 }
-                repairVuls_end?.Invoke(result, user_param);
-            });
+                if (vul == null)
+                    continue;
+                ulong size = (ulong)vul["nPatchSize"];
+                yield return StepPause;
+                Step(hids, id, DownloadBegin, 0, user_param);
+                if (string.IsNullOrEmpty((string)vul["strDownUrl"]))
+                {
+                    yield return StepPause;
+                    Step(hids, id, DownloadError, 0, user_param);
+                    result = ec.E_FAILED;
+                    continue;
+                }
+                yield return StepPause;
+                Step(hids, id, DownloadProcess, size / 2, user_param);
+                yield return StepPause;
+                Step(hids, id, DownloadEnd, size, user_param);
+                yield return StepPause;
+                Step(hids, id, InstallBegin, 0, user_param);
+                lock (Agent.Sync)
+                {
+                    Move(hids, "missing", null, new[] { id });
+                    List(hids, "installed").Add(new JObject { ["nID"] = id, ["strName"] = vul["strName"], ["strWebPage"] = vul["strWebPage"], ["strInstallDate"] = DateTime.Now.ToString("yyyy-MM-dd") });
+                    State(hids)["engine"] = RepairingEnd;
+                }
+                yield return StepPause;
+                Step(hids, id, InstallEnd, 0, user_param);
+                if (result.Code != ec.E_FAILED.Code)
+                    result = ECR.OK;
+            }
+            repairVuls_end?.Invoke(result, user_param);
         }
 
         /// <summary>The engine state, with the patches repaired and their last step.</summary>
@@ -206,10 +215,12 @@ namespace JRpc.Vulfix
             });
         }
 
-        /// <summary>Records and reports one step; each takes a moment, as a download or install would.</summary>
+        /// <summary>The moment each step takes, as a download or install would.</summary>
+        const int StepPause = 200;
+
+        /// <summary>Records and reports one step.</summary>
         void Step(string[] hids, uint id, uint step, ulong param1, object user_param)
         {
-            Thread.Sleep(200);
             lock (Agent.Sync)
             {
                 JObject s = State(hids);

@@ -3,8 +3,8 @@
 // 4 safe). A scan hands out one finding at a time and can be stopped; its progress and the score
 // the client sets are kept per server ("web_scan_state"). Not the real library; see README.md (stubs/).
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace JRpc.WebScan
@@ -75,33 +75,35 @@ namespace JRpc.WebScan
         /// <summary>Scans the web files, one finding per start_scan2 event, until done or finished by call_finish_scan_async.</summary>
         public void call_start_scan2_async(string[] hids, object user_param = null)
         {
-            Agent.Reply(() =>
+            Agent.Paced(StartScan2(hids, user_param));
+        }
+
+        IEnumerable<int> StartScan2(string[] hids, object user_param)
+        {
+            WebScanResult2[] all = Findings(hids);
+            State(hids, s =>
             {
-                WebScanResult2[] all = Findings(hids);
+                s["scanning"] = true;
+                s["cancel"] = false;
+                s["time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                s["preview"] = all.Length;
+                s["cur"] = 0;
+                s["abnormal"] = 0;
+            });
+            foreach (WebScanResult2 item in all)
+            {
+                yield return ItemPause;
+                if ((bool)State(hids, null)["cancel"])
+                    break;
                 State(hids, s =>
                 {
-                    s["scanning"] = true;
-                    s["cancel"] = false;
-                    s["time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    s["preview"] = all.Length;
-                    s["cur"] = 0;
-                    s["abnormal"] = 0;
+                    s["cur"] = (uint)s["cur"] + 1;
+                    s["abnormal"] = (uint)s["abnormal"] + (item.scan_result != 4 ? 1u : 0u);
                 });
-                foreach (WebScanResult2 item in all)
-                {
-                    Thread.Sleep(ItemPause);
-                    if ((bool)State(hids, null)["cancel"])
-                        break;
-                    State(hids, s =>
-                    {
-                        s["cur"] = (uint)s["cur"] + 1;
-                        s["abnormal"] = (uint)s["abnormal"] + (item.scan_result != 4 ? 1u : 0u);
-                    });
-                    start_scan2?.Invoke(new[] { item }, ECR.OK, user_param);
-                }
-                State(hids, s => s["scanning"] = false);
-                start_scan2_end?.Invoke(ECR.OK, user_param);
-            });
+                start_scan2?.Invoke(new[] { item }, ECR.OK, user_param);
+            }
+            State(hids, s => s["scanning"] = false);
+            start_scan2_end?.Invoke(ECR.OK, user_param);
         }
 
         /// <summary>Stores the score the client worked out for the last scan (0xFFFFFFFF: interrupted).</summary>

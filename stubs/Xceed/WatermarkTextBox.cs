@@ -22,8 +22,6 @@ namespace Xceed.Wpf.Toolkit
             set { SetValue(WatermarkProperty, value); }
         }
 
-        private Brush background;
-
         public WatermarkTextBox()
         {
             Loaded += (s, e) => ShowWatermark();
@@ -34,13 +32,9 @@ namespace Xceed.Wpf.Toolkit
 
         private void ShowWatermark()
         {
-            if (background == null)
-            {
-                background = Background;
-            }
             if (Watermark == null || !string.IsNullOrEmpty(Text) || IsKeyboardFocused)
             {
-                Background = background;
+                ClearValue(BackgroundProperty);
                 return;
             }
             Background = new VisualBrush(new TextBlock { Text = Watermark.ToString(), Foreground = Brushes.Gray, Margin = new Thickness(3, 0, 0, 0) })

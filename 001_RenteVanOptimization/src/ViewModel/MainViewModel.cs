@@ -175,7 +175,7 @@ namespace RenteVan.Optimization.ViewModel
             {
                 IsExpanded = true,
                 SysType = SystemOptimizeType.SystemOptimize_Option,
-                // Img stays blank: the image OptimizationPage/setting.png is not shipped.
+                Img = new BitmapImage(new Uri("/RenteVan;component/Image/OptimizationPage/setting.png", UriKind.Relative)),
                 DisplayName = "系统设置优化",
                 Desc = "通过对操作系统自身的配置项进行合理设置，提升系统的安全性及抗攻击能力",
                 SubItems = new ObservableCollection<SystemOptimizeItem>()
@@ -186,7 +186,7 @@ namespace RenteVan.Optimization.ViewModel
             {
                 IsExpanded = true,
                 SysType = SystemOptimizeType.SystemOptimize_Service,
-                // Img stays blank: the image OptimizationPage/service.png is not shipped.
+                Img = new BitmapImage(new Uri("/RenteVan;component/Image/OptimizationPage/service.png", UriKind.Relative)),
                 DisplayName = "系统服务优化",
                 Desc = "通过禁止操作系统当中无用的服务，降低资源占用，提升系统的安全性",
                 SubItems = new ObservableCollection<SystemOptimizeItem>()
