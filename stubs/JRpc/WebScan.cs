@@ -29,7 +29,7 @@ namespace JRpc.WebScan
     public partial class WebScan
     {
         /// <summary>Pause between two findings of a running scan, in milliseconds.</summary>
-        internal const int ItemPause = 50;
+        internal const int ItemPause = 500;
 
         public event get_scan_status_delegate get_scan_status;
         public event get_scan_status_end_delegate get_scan_status_end;

@@ -1502,14 +1502,7 @@ namespace RenteVan.HomePage.ViewModel
                     }
                     files.ForEach(A =>
                     {
-                        bindItem.SubItems.Add(new ScanItem()
-                        {
-                            ParentKey = bindItem.Key,
-                            DisplayName = A.file_name.ConvertUTF8ToUnicode(),
-                            SType = ScanType.Ignore,
-                            Type = (uint)webType,
-                            Tag = A
-                        });
+                        bindItem.SubItems.Add(ScanItem.Clone(item.SubItems.First(B => B.Tag == A)));
                     });
                 }
                 bindItem.Count = bindItem.SubItems.Count;
@@ -1587,14 +1580,7 @@ namespace RenteVan.HomePage.ViewModel
                     {
                         // New quarantine entries go to the top of the display list but to the end
                         // of the full list, so the two orders can differ.
-                        bindItem.SubItems.Insert(0, new ScanItem()
-                        {
-                            ParentKey = bindItem.Key,
-                            DisplayName = A.file_name.ConvertUTF8ToUnicode(),
-                            Type = A.type,
-                            SType = ScanType.Insulate,
-                            Tag = A
-                        });
+                        bindItem.SubItems.Insert(0, ScanItem.Clone(item.SubItems.First(B => B.Tag == A)));
                     });
                 }
                 bindItem.Count = bindItem.SubItems.Count;
