@@ -970,6 +970,7 @@ namespace RenteVan.Optimization.SystemLeak
             {
                 return;
             }
+            UIState = 0;
             FixedInfo.CurrentIndex = 0;
             FixedInfo.FixedCount = 0;
             FixedInfo.FixFailedCount = 0;

@@ -13,7 +13,8 @@ namespace RenteVan.MonitorWeb.ViewModel
     /// </summary>
     public class MonitorAppPoolViewModel : BaseWebsiteMonitorViewModel
     {
-        const int PageSize = 10;
+        // More than the list shows at once, so that it scrolls and the next page can load.
+        const int PageSize = 20;
 
         /// <summary>
         /// Raised after Source is rebuilt, so the view can put its selection back.
