@@ -66,12 +66,8 @@ namespace RenteVan.Mvvm
                     continue;
                 }
 
-                // 组合框的选中项由功能模块的 IXmlConfigBinding 绑定
-                if (element is ComboBox)
-                    continue;
-
                 binding.XPath = string.Format("//config/{0}/item", node.Name);
-                if (element is ItemsControl)
+                if (element is ItemsControl && !(element is ComboBox))
                 {
                     BindingOperations.SetBinding(element, ItemsControl.ItemsSourceProperty, binding);
                     continue;

@@ -151,12 +151,12 @@ namespace RenteVan.Web.Security
                 BaseNode.RemoveChild(BaseNode.ChildNodes[i]);
             }
         
-            XmlElement childnode = tmp_vm.BaseDocument.CreateElement("rule");
-            childnode.AppendChild(tmp_vm.BaseDocument.CreateCDataSection(rule.Text.Trim()));
+            XmlElement childnode = BaseNode.OwnerDocument.CreateElement("rule");
+            childnode.AppendChild(BaseNode.OwnerDocument.CreateCDataSection(rule.Text.Trim()));
             BaseNode.AppendChild(childnode);
 
-            childnode = tmp_vm.BaseDocument.CreateElement("description");
-            childnode.AppendChild(tmp_vm.BaseDocument.CreateCDataSection(description.Text.Trim()));
+            childnode = BaseNode.OwnerDocument.CreateElement("description");
+            childnode.AppendChild(BaseNode.OwnerDocument.CreateCDataSection(description.Text.Trim()));
             BaseNode.AppendChild(childnode);
 
 

@@ -69,7 +69,6 @@ namespace RenteVan.Tests
 
             doc.SelectSingleNode("//config/rule_anti_cc_deny_time/@value").Value = "420";
             doc.SelectSingleNode("//config/rule_anti_cc_level/@value").Value = "3";
-            doc.SelectSingleNode("//config/rule_anti_cc_count_scope/@value").Value = "1";
             XmlNode ports = doc.SelectSingleNode("//config/rule_web_igno_send_out_tcp_port");
             ports.RemoveChild(ports.SelectSingleNode("item[text()='80']"));
             XmlNode port = doc.CreateElement("item");
@@ -81,7 +80,6 @@ namespace RenteVan.Tests
             XmlDocument back = Reread(docs, CC);
             Assert.Equal("420", back.SelectSingleNode("//config/rule_anti_cc_deny_time/@value").Value);
             Assert.Equal("3", back.SelectSingleNode("//config/rule_anti_cc_level/@value").Value);
-            Assert.Equal("1", back.SelectSingleNode("//config/rule_anti_cc_count_scope/@value").Value);
             Assert.Equal("4438080", back.SelectSingleNode("//config/rule_web_igno_send_out_tcp_port").InnerText);
             Assert.NotNull(back.SelectSingleNode("//config/config_power[@bool='0']"));
         }

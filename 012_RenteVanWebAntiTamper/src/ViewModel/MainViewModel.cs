@@ -158,8 +158,7 @@ namespace RenteVan.Web.AntiTamper.ViewModel
             List<JRpc.AsveSecModelControl.WebAntiTamperInfoEx> ls_anti = new List<JRpc.AsveSecModelControl.WebAntiTamperInfoEx>();
             var ecr = control.call_get_anti_tamper_rules2(hids, ls_anti);
             // When the rules query returns this code, the message flag is set and ItemsSource is
-            // left unassigned, so later handlers that touch ItemsSource have no collection to work
-            // on.
+            // left unassigned; the view shows the message in place of the rule controls.
             if (ecr.Equals(ec.T_FWSERVER.M_RPC_S_AGENT.C_RPC_PACK_IMPL.e.ERR_SERVER_INH_EXT))
             {
                 ShowMessage = true;
