@@ -147,19 +147,19 @@ namespace RenteVan
         private void ResetIIS_Click(object sender, RoutedEventArgs e)
         {
             if (Server != null)
-                VM.ResetIIS(Server.newMachineId);
+                VM.ResetIIS(new List<string> { Server.newMachineId });
         }
 
         private void ResetApache_Click(object sender, RoutedEventArgs e)
         {
             if (Server != null)
-                VM.ResetApache(Server.newMachineId);
+                VM.ResetApache(new List<string> { Server.newMachineId });
         }
 
         private void ResetNginx_Click(object sender, RoutedEventArgs e)
         {
             if (Server != null)
-                VM.ResetNginx(Server.newMachineId);
+                VM.ResetNginx(new List<string> { Server.newMachineId });
         }
 
         private void CheckVersion_Click(object sender, RoutedEventArgs e)

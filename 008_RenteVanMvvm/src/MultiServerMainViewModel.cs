@@ -585,6 +585,11 @@ namespace RenteVan.Mvvm
                 CacheLstServer.RemoveAll(A => A.id == tmpGroup.id);
                 tmpGroup = ItemSource.Where(A => A.id == groupId).FirstOrDefault();
                 ItemSource.Remove(tmpGroup);
+                // A deleted selected group leaves the all-servers group selected, as after a refresh.
+                if (this.SelectGroup != null && this.SelectGroup.id == groupId)
+                {
+                    SetSelectGroup("-2");
+                }
             };
             n.AsyncSendPost(wapiUrl, postString);
             #endregion
@@ -730,7 +735,10 @@ namespace RenteVan.Mvvm
                         if (callback != null)
                         {
                             callback.Invoke(httpResult);
+                            return;
                         }
+
+                        MessageBox.Show(httpResult.errormeg);
                         return;
                     }
 
