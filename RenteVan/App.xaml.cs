@@ -13,6 +13,7 @@ namespace RenteVan
             // Every page and dialog whose own DataContext is a DialogViewModel loads its data when shown.
             EventManager.RegisterClassHandler(typeof(Control), FrameworkElement.LoadedEvent, new RoutedEventHandler(OnViewLoaded));
 
+            NotifyAlert.Keep();
             new LoginWindow().Show();
         }
 

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -42,6 +44,20 @@ namespace RenteVan
         {
             VM.Refresh(true);
             OnCloudServerRefresh(null);
+            if (!VM.ItemSource.Any(A => A.id == "-2"))
+                VM.ItemSource.CollectionChanged += OnFirstGroups;
+        }
+
+        /// <summary>
+        /// The first group list (the view model's own load) sends no CloudServerRefresh: once its
+        /// all-servers group, added last, is in, the chosen group is shown as after a refresh.
+        /// </summary>
+        private void OnFirstGroups(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.NewItems == null || !e.NewItems.OfType<ServerGroup>().Any(A => A.id == "-2"))
+                return;
+            VM.ItemSource.CollectionChanged -= OnFirstGroups;
+            Dispatcher.BeginInvoke(new Action(() => OnCloudServerRefresh(null)));
         }
 
         /// <summary>The groups were reloaded or a server changed: show the chosen group again.</summary>

@@ -9,10 +9,13 @@ namespace RenteVan
 {
     /// <summary>
     /// Shows the alerts sent under OnNotifyChange (the servers' alerts from NotifyViewModel, the
-    /// cloud's online/offline notices) in a list window beside the owner window.
+    /// cloud's online/offline notices) in a list window beside the owner window. Alerts sent while
+    /// no window has registered (the login's first answers) are kept and shown by the next one.
     /// </summary>
     public class NotifyAlert
     {
+        private static readonly List<NotificationMessage> waiting = new List<NotificationMessage>();
+        private static int registered;
         private readonly Window owner;
         private readonly ObservableCollection<string> lines = new ObservableCollection<string>();
         private Window window;
@@ -22,11 +25,30 @@ namespace RenteVan
             this.owner = owner;
         }
 
+        /// <summary>Keeps the alerts sent while no window is registered (called at start).</summary>
+        public static void Keep()
+        {
+            Messenger.Default.Register<NotificationMessage>(waiting, eNotifyType.OnNotifyChange.ToString(), KeepWaiting);
+        }
+
+        private static void KeepWaiting(NotificationMessage msg)
+        {
+            if (registered == 0)
+                waiting.Add(msg);
+        }
+
         public static void Register(Window owner)
         {
             NotifyAlert alert = new NotifyAlert(owner);
             Messenger.Default.Register<NotificationMessage>(alert, eNotifyType.OnNotifyChange.ToString(), alert.OnNotifyChange);
-            owner.Closed += (d, e) => Messenger.Default.Unregister(alert);
+            registered++;
+            owner.Closed += (d, e) =>
+            {
+                Messenger.Default.Unregister(alert);
+                registered--;
+            };
+            waiting.ForEach(alert.OnNotifyChange);
+            waiting.Clear();
         }
 
         private void OnNotifyChange(NotificationMessage msg)

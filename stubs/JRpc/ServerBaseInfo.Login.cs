@@ -27,11 +27,16 @@ namespace JRpc.ServerBaseInfo
         {
             lock (Agent.Sync)
             {
-                JObject host = Agent.Section<JObject>(hids, "host");
-                string address = Agent.Key(hids).Replace("tcp:", "").Split(':')[0];
-                os_type = host["linux_addresses"].Values<string>().Contains(address) ? 1u : (uint)host["os_type"];
+                os_type = IsLinux(hids) ? 1u : (uint)Agent.Section<JObject>(hids, "host")["os_type"];
             }
             return ECR.OK;
+        }
+
+        /// <summary>Whether the host's address is listed in host.linux_addresses. Callers lock Agent.Sync.</summary>
+        internal static bool IsLinux(string[] hids)
+        {
+            string address = Agent.Key(hids).Replace("tcp:", "").Split(':')[0];
+            return Agent.Section<JObject>(hids, "host")["linux_addresses"].Values<string>().Contains(address);
         }
     }
 }

@@ -95,10 +95,16 @@ namespace JRpc.WebServerManager
         public ECR call_enum_nginx_virtual_host(string[] hids, List<RpcApacheVirtualHost> hosts, bool wait = true, object user_param = null) { return Sites(hids, "nginx", hosts); }
         public ECR call_enum_tengine_virtual_host(string[] hids, List<RpcApacheVirtualHost> hosts, bool wait = true, object user_param = null) { return Sites(hids, "tengine", hosts); }
 
-        /// <summary>The state of one web server of the host ("iis", "apache", "nginx", "tengine", "other"). Callers lock Agent.Sync.</summary>
+        /// <summary>The state of one web server of the host ("iis", "apache", "nginx", "tengine", "other"); a Linux host has no IIS. Callers lock Agent.Sync.</summary>
         internal static JObject Server(string[] hids, string name)
         {
-            return (JObject)Agent.Section<JObject>(hids, "web_servers")[name];
+            JObject server = (JObject)Agent.Section<JObject>(hids, "web_servers")[name];
+            if (name == "iis" && JRpc.ServerBaseInfo.ServerBaseInfo.IsLinux(hids))
+            {
+                server["installed"] = false;
+                server["version"] = "";
+            }
+            return server;
         }
 
         static void Restart(JObject server)

@@ -94,6 +94,17 @@ namespace RenteVan.Tests
         }
 
         [Fact]
+        public void ServerFilter_LinuxHostHasNoIis()
+        {
+            var vm = ServerFilterViewModel.CreateInstance(TestServer.Select("linux.example", OSType.ePLANTFORM_LINUX));
+            vm.AsyncLoaded();
+            // Answers come in order: each IIS step is answered before the same Apache step.
+            TestServer.Until(() => vm.IsApacheFilter == true);
+            Assert.Null(vm.IsIISFilter);
+            Assert.Equal("", vm.IISVersion);
+        }
+
+        [Fact]
         public void WebSites_ListsTheSitesOfInstalledWebServers()
         {
             var server = TestServer.Select("sites");
