@@ -493,9 +493,8 @@ namespace RenteVan.Optimization.ViewModel
                     }
                     
                 });
-                // The key is converted with Convert.ToInt16, so here it must fit in a signed
-                // 16-bit range; the optimize calls use Convert.ToInt32.
-                SysOpt.call_ignore_other_async(hids, new UInt32[1] { (UInt32)Convert.ToInt16(item.Key) }, true, null); 
+                // The key is converted with Convert.ToInt32, as in the optimize calls.
+                SysOpt.call_ignore_other_async(hids, new UInt32[1] { (UInt32)Convert.ToInt32(item.Key) }, true, null); 
                 
             }
             else if (item.SysType == SystemOptimizeType.SystemOptimize_Service)//服务优化
@@ -516,7 +515,7 @@ namespace RenteVan.Optimization.ViewModel
                         }));
                     }                   
                 });
-                SysOpt.call_ignore_service_async(hids, new UInt32[1] { (UInt32)Convert.ToInt16(item.Key) }, true, null);                
+                SysOpt.call_ignore_service_async(hids, new UInt32[1] { (UInt32)Convert.ToInt32(item.Key) }, true, null);                
             }
             else if (item.SysType == SystemOptimizeType.SystemOptimize_Register)//注册表优化
             {
@@ -536,7 +535,7 @@ namespace RenteVan.Optimization.ViewModel
                          }));
                      }
                  });
-                SysOpt.call_ignore_reg_async(hids, new UInt32[1] { (UInt32)Convert.ToInt16(item.Key) }, true, null);
+                SysOpt.call_ignore_reg_async(hids, new UInt32[1] { (UInt32)Convert.ToInt32(item.Key) }, true, null);
             }
         }
         /// <summary>
@@ -649,13 +648,13 @@ namespace RenteVan.Optimization.ViewModel
             // Keys are compared as strings, so the returned ids are turned into decimal strings to
             // match Key, which AddItem set from item.id.ToString(). For example id 17 matches only
             // Key "17".
-            var lstItem = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Option).FirstOrDefault().SubItems
-                .Where(A => (int)A.SysType == (int)SystemOptimizeType.SystemOptimize_Option && oids.ToList().Select(U => U.ToString()).ToList().Contains(A.Key)).ToList();
-            if (lstItem == null || lstItem.Count == 0) { return; }
-            // Matching runs on the callback's thread, but moving items and the progress update are
-            // marshalled to the dispatcher because TreeSource and OptInfo are bound to the UI.
+            // Matching, moving items and the progress update are all marshalled to the
+            // dispatcher because TreeSource and OptInfo are bound to the UI.
             Dispatcher.BeginInvoke(new Action(() =>
             {
+                var lstItem = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Option).FirstOrDefault().SubItems
+                    .Where(A => (int)A.SysType == (int)SystemOptimizeType.SystemOptimize_Option && oids.ToList().Select(U => U.ToString()).ToList().Contains(A.Key)).ToList();
+                if (lstItem == null || lstItem.Count == 0) { return; }
                 AddOptedItem(lstItem.Select(A => A.Key).ToList());
                 // Progress goes up once for each item this batch matched, so over all batches
                 // ProgressValue approaches the ProgressMaxValue set in OptimizeAll; the registry
@@ -686,11 +685,11 @@ namespace RenteVan.Optimization.ViewModel
         private void sys_opt_asyn_optimize_service(UInt32[] oids, ECR ec, object user_param)
         {
             if (oids == null || oids.Length == 0) { return; }
-            var lstItem = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Service).FirstOrDefault().SubItems.ToList()
-                .Where(A => oids.ToList().Select(U => U.ToString()).ToList().Contains(A.Key)).ToList();
-            if (lstItem == null || lstItem.Count == 0) { return; }
             Dispatcher.BeginInvoke(new Action(() =>
             {
+                var lstItem = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Service).FirstOrDefault().SubItems.ToList()
+                    .Where(A => oids.ToList().Select(U => U.ToString()).ToList().Contains(A.Key)).ToList();
+                if (lstItem == null || lstItem.Count == 0) { return; }
                 AddOptedItem(lstItem.Select(A => A.Key).ToList());
                 lstItem.ForEach(A =>
                 {
@@ -722,11 +721,11 @@ namespace RenteVan.Optimization.ViewModel
         {
             if (oids == null || oids.Length == 0) { return; }
 
-            var lstItem = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Option).FirstOrDefault().SubItems
-                .Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Register && oids.ToList().Select(U => U.ToString()).ToList().Contains(A.Key)).ToList();
-            if (lstItem == null || lstItem.Count == 0) { return; }
             Dispatcher.BeginInvoke(new Action(() =>
             {
+                var lstItem = this.TreeSource.Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Option).FirstOrDefault().SubItems
+                    .Where(A => A.SysType == SystemOptimizeType.SystemOptimize_Register && oids.ToList().Select(U => U.ToString()).ToList().Contains(A.Key)).ToList();
+                if (lstItem == null || lstItem.Count == 0) { return; }
                 AddOptedItem(lstItem.Select(A => A.Key).ToList());
                 lstItem.ForEach(A =>
                 {
