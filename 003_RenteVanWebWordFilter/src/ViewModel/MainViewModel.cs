@@ -398,7 +398,7 @@ namespace RenteVan.Web.WordFilter.ViewModel
             // already present with exactly the same text is skipped without saving.
             string strWord = (param as XmlNode).InnerText;
             XmlNode root = BaseDocument.SelectSingleNode("//config/rule_word_list");
-            if (root.SelectNodes(string.Format("item[text()='{0}']", strWord)).Count != 0)
+            if (root.SelectNodes("item").Cast<XmlNode>().Any(n => n.InnerText == strWord))
             {
                 return;
             }
@@ -614,7 +614,7 @@ namespace RenteVan.Web.WordFilter.ViewModel
                         XmlNode node = ls[i] as XmlNode;
                         if (node == null || string.IsNullOrEmpty(node.InnerText))
                         {
-                            return;
+                            continue;
                         }
                         Message = string.Format("正在删除数据{0}/{1}", i + 1, ls.Count);
                         XmlNode tmpnode = PublicResource.GetChildNodeByText(root, node.InnerText);
