@@ -630,14 +630,19 @@ namespace RenteVan.HomePage
             tmp_timer = new Timer();
             tmp_timer.Interval = 100;
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so the visibility change
-            // is queued to the Dispatcher; the timer then closes itself, so the hide fires once.
+            // is queued to the Dispatcher; there the timer closes itself unless it was already
+            // replaced or closed, so the hide fires once.
             tmp_timer.Elapsed += new ElapsedEventHandler((object sender, ElapsedEventArgs eventArgs) =>
                 {
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        if (!object.ReferenceEquals(tmp_timer, sender))
+                        {
+                            return;
+                        }
                         this.borderTooltip.Visibility = System.Windows.Visibility.Collapsed;
+                        CloseTimer();
                     }));
-                    CloseTimer();
                 });
             tmp_timer.Start();
         }
