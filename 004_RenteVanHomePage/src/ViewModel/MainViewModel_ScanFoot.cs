@@ -41,6 +41,7 @@ namespace RenteVan.HomePage.ViewModel
                 if (isOffLineScan)
                 {
                     DynamicInfo.ScanSorce = -1;
+                    DynamicInfo.State = 0;
                     ScanStateChange();
                     RemoveMask();
                     return;
