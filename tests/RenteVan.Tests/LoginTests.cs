@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using GalaSoft.MvvmLight.Messaging;
@@ -33,6 +34,9 @@ namespace RenteVan.Tests
         public void SingleLogin_SelectsTheServerAndHoldsItsAddress()
         {
             SignIn(LoadedViewModel(), "login-select.test", false);
+            // Remember-password is off, so the users file holds no password for it.
+            string file = PublicResource.GetCurrentDirectory() + @"\config" + @"\UserLogin.ini";
+            Assert.Equal(string.Empty, JsonHelper.Decrypt<List<UserInfo>>(FileOperate.Read(file)).Single(A => A.Ip == "login-select.test").PassWord);
 
             Assert.Equal(1, CommonResource.MainWindowType);
             Assert.False(string.IsNullOrEmpty(CommonResource.ServerKey));

@@ -356,7 +356,13 @@ namespace RenteVan.Login.ViewModel
             // The file keeps one entry per Ip: any older entry with that address is replaced by
             // the current one, whose Time was just set, so it sorts first.
             users.RemoveAll(A => A.Ip == SingleSelectUser.Ip);
-            users.Add(SingleSelectUser);
+            UserInfo savedUser = SingleSelectUser;
+            if (!SingleSelectUser.IsMemoryPassWord)
+            {
+                savedUser = LoginResource.Copy(SingleSelectUser);
+                savedUser.PassWord = string.Empty;
+            }
+            users.Add(savedUser);
             SaveLoginUsers(users);
         }
         #endregion
@@ -705,7 +711,13 @@ namespace RenteVan.Login.ViewModel
             // Cloud entries are keyed by user name and IsMultiUser, so a direct-login entry that
             // happens to share the name is kept.
             users.RemoveAll(A => A.IsMultiUser && A.UserName == MultiSelectUser.UserName);
-            users.Add(MultiSelectUser);
+            UserInfo savedUser = MultiSelectUser;
+            if (!MultiSelectUser.IsMemoryPassWord)
+            {
+                savedUser = LoginResource.Copy(MultiSelectUser);
+                savedUser.PassWord = string.Empty;
+            }
+            users.Add(savedUser);
             SaveLoginUsers(users);
 
             //准备多服务器主界面数据
