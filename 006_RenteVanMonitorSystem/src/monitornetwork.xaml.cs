@@ -56,7 +56,11 @@ namespace RenteVan.MonitorSystem
                 txtUpWarningMsg.Margin = new Thickness(0, -9999, 0, 0);
                 return;
             }
-            double WarningValue = Convert.ToDouble(upAlarm.Text.Trim());
+            double WarningValue;
+            if (!double.TryParse(upAlarm.Text.Trim(), out WarningValue))
+            {
+                return;
+            }
             WarningValue = WarningValue < 0 ? 0 : WarningValue;
             WarningValue = WarningValue > MaxValue ? MaxValue : WarningValue;
             // Pixels per percent of the plot. For example, with EffectHeight 200 a threshold of 80
@@ -92,7 +96,11 @@ namespace RenteVan.MonitorSystem
                 txtDownWarningMsg.Margin = new Thickness(0, -9999, 0, 0);
                 return;
             }
-            double WarningValue = Convert.ToDouble(downalarm.Text.Trim());
+            double WarningValue;
+            if (!double.TryParse(downalarm.Text.Trim(), out WarningValue))
+            {
+                return;
+            }
             WarningValue = WarningValue < 0 ? 0 : WarningValue;
             WarningValue = WarningValue > MaxValue ? MaxValue : WarningValue;
             double heightPix = JNetworkChart1.EffectHeight / 100;
