@@ -64,11 +64,11 @@ namespace RenteVan.Mvvm
                 if (File.Exists(oldFilePath)) File.Delete(oldFilePath);
 
                 fileContext = FileOperate.Read(configPath);
-                CacheConfig = JsonHelper.Decrypt<ClientConfigVO>(fileContext);
+                cacheConfig = JsonHelper.Decrypt<ClientConfigVO>(fileContext);
 
                 // A file that cannot be decrypted or parsed is deleted and replaced with default
                 // settings, so a damaged file does not fail every start.
-                if (CacheConfig == null)
+                if (cacheConfig == null)
                 {
                     File.Delete(configPath);
                     CacheConfig = new ClientConfigVO();

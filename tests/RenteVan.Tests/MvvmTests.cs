@@ -55,6 +55,16 @@ namespace RenteVan.Tests
         }
 
         [Fact]
+        public void ClientConfig_DamagedFileIsReplacedByDefaults()
+        {
+            string file = PublicResource.GetFullPath(null, "YSClient.Config");
+            FileOperate.Save(file, "damaged");
+            ClientConfigOperate.ReadConfig();
+            Assert.NotNull(ClientConfigOperate.CacheConfig);
+            Assert.False(System.IO.File.Exists(file));
+        }
+
+        [Fact]
         public void XmlDocument_SavedChangeIsReadBack_UnchangedSaveRefused()
         {
             const string path = "script/rentevan_config_web_multi_down.xml";
