@@ -43,7 +43,8 @@ namespace RenteVan.Mvvm
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             senderParameter = parameter.ToString();
-            return bool.Parse(value.ToString()) ? 1 : 0;
+            int bit = senderParameter == "SMS" ? 1 << 1 : senderParameter == "WIN" ? 1 << 2 : 1;
+            return bool.Parse(value.ToString()) ? bit : 0;
         }
 
         public string ConvertToKmgtpe(double input_bytes)
