@@ -82,25 +82,31 @@ namespace RenteVan.Mvvm
             }
 
             MachineInfo fMachine = CommonResource.GetServer(machineId);
+            if (fMachine == null)
+            {
+                if (callBack != null) callBack(this.ProtectLevel);
+                return;
+            }
 
             uint tmp_level = 0;
+            bool failed = false;
             JRpc.AsveSecModelControl.AsveSecModelControl fControl = new JRpc.AsveSecModelControl.AsveSecModelControl();
             fControl.get_rentevan_protect_level += (uint level, ECR ec, object user_param) =>
             {
                 // A failed result is skipped, so tmp_level stays 0.
-                if (!ec) return;
+                if (!ec) { failed = true; return; }
                 tmp_level = level;
             };
             fControl.get_rentevan_protect_level_end += (ECR ec, object user_param) =>
             {
-                // Zero, whether nothing was reported or the call failed, is stored as 1. After one
-                // completion the level is never fetched again.
+                // Zero, whether nothing was reported or the call failed, is reported as 1. Only a
+                // successful completion stores the level, which is then never fetched again.
                 tmp_level = tmp_level == 0 ? (uint)1 : tmp_level;
-                this.ProtectLevel = tmp_level;
+                if (ec && !failed) this.ProtectLevel = tmp_level;
                 if (callBack == null) return;
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    callBack(this.ProtectLevel);
+                    callBack(tmp_level);
                 }));
             };
 
@@ -118,6 +124,11 @@ namespace RenteVan.Mvvm
             }
 
             MachineInfo fMachine = CommonResource.GetServer(machineId);
+            if (fMachine == null)
+            {
+                ExecProtectLevelChange(callBack, false);
+                return;
+            }
 
             JRpc.AsveSecModelControl.AsveSecModelControl fControl = new JRpc.AsveSecModelControl.AsveSecModelControl();
             fControl.set_rentevan_protect_level_end+= (ECR ec, object user_param) =>
