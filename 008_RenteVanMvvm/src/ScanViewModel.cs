@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight;
 using JRpc.WebScan;
@@ -167,13 +168,17 @@ namespace RenteVan.Mvvm
             }
             WebScan webScan = new WebScan();
             uint tmp_score = 0;
+            bool remote_scaning = false;
             webScan.get_last_scan_score += delegate(uint score, ECR ec, Object user_param)
             {
                 tmp_score = score;
             };
             webScan.get_last_scan_score_end += delegate(ECR ec, Object user_param)
             {
-                Score = ((int)tmp_score).ToString();
+                if (!remote_scaning)
+                {
+                    Score = ((int)tmp_score).ToString();
+                }
                 IsScaning = false;
             };
             IsScaning = true;
@@ -198,6 +203,7 @@ namespace RenteVan.Mvvm
                 }
                 // "-3" marks a scan in progress; it is also what StartScan checks to refuse a
                 // second scan.
+                remote_scaning = true;
                 if (Score != "-3")
                 {
                     Score = "-3";
@@ -447,14 +453,13 @@ namespace RenteVan.Mvvm
             SystemCheck s = new SystemCheck();
             s.preview_system_check += (uint item_count, ECR ec, Object user_param) =>
             {
-                tmp_preview_scan_count += Convert.ToInt32(item_count);
+                Interlocked.Add(ref tmp_preview_scan_count, Convert.ToInt32(item_count));
             };
             s.preview_system_check_end += (ECR ec, Object user_param) =>
             {
                 // Two preview calls run in parallel; the total is published only when the second
                 // of them ends, whichever it is.
-                tmp_preview_count++;
-                if (tmp_preview_count >= 2)
+                if (Interlocked.Increment(ref tmp_preview_count) >= 2)
                 {
                     //预扫描已经完成
                     this.previewCount = tmp_preview_scan_count;
@@ -465,12 +470,11 @@ namespace RenteVan.Mvvm
             WebScan w = new WebScan();
             w.preview_start_scan += (uint file_count, ECR ec, Object user_param) =>
             {
-                tmp_preview_scan_count += Convert.ToInt32(file_count);
+                Interlocked.Add(ref tmp_preview_scan_count, Convert.ToInt32(file_count));
             };
             w.preview_start_scan_end += (ECR ec, Object user_param) =>
             {
-                tmp_preview_count++;
-                if (tmp_preview_count >= 2)
+                if (Interlocked.Increment(ref tmp_preview_count) >= 2)
                 {
                     //预扫描已经完成
                     this.previewCount = tmp_preview_scan_count;
