@@ -8,6 +8,7 @@ using JRpc.WebServerManager;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 
 namespace RenteVan.Mvvm
@@ -116,44 +117,37 @@ namespace RenteVan.Mvvm
 				// Each of the seven completion lambdas increments the same captured counter and
 				// passes its new value on, so only the call that sees 7 reaches the caller's
 				// callback.
-				tmp_count++;
-				this.AsyncLoadedCompleted(tmp_count, callBack);
+				this.AsyncLoadedCompleted(Interlocked.Increment(ref tmp_count), callBack);
 			});
 			//服务器纯黑名单管理器服务是否安装
 			this.query_ip_persis_blacklist(tmp_server, () =>
 			{
-				tmp_count++;
-				this.AsyncLoadedCompleted(tmp_count, callBack);
+				this.AsyncLoadedCompleted(Interlocked.Increment(ref tmp_count), callBack);
 			});
 			//IIS网站接口安全防护模块是否安装
 			this.iis_filter(tmp_server, () =>
 			{
-				tmp_count++;
-				this.AsyncLoadedCompleted(tmp_count, callBack);
+				this.AsyncLoadedCompleted(Interlocked.Increment(ref tmp_count), callBack);
 			});
 			//Apache网站防护模块是否安装
 			this.apache_filter(tmp_server, () =>
 			{
-				tmp_count++;
-				this.AsyncLoadedCompleted(tmp_count, callBack);
+				this.AsyncLoadedCompleted(Interlocked.Increment(ref tmp_count), callBack);
 			});
 			//Nginx网站防护模块是否安装
 			this.nginx_filter(tmp_server, () =>
 			{
-				tmp_count++;
-				this.AsyncLoadedCompleted(tmp_count, callBack);
+				this.AsyncLoadedCompleted(Interlocked.Increment(ref tmp_count), callBack);
 			});
 			//Tengine网站防护模块是否安装
 			this.tengine_filter(tmp_server, () =>
 			{
-				tmp_count++;
-				this.AsyncLoadedCompleted(tmp_count, callBack);
+				this.AsyncLoadedCompleted(Interlocked.Increment(ref tmp_count), callBack);
 			});
 			//Other网站防护模块是否安装
 			this.other_filter(tmp_server, () =>
 			{
-				tmp_count++;
-				this.AsyncLoadedCompleted(tmp_count, callBack);
+				this.AsyncLoadedCompleted(Interlocked.Increment(ref tmp_count), callBack);
 			});
 		}
 		/// <summary>
