@@ -11,6 +11,8 @@ namespace RenteVan.Mvvm
             // values[0] is the OS type and values[1] the online status; "1" picks the online icon,
             // other values the dimmed one, and unknown OS types keep the generic PC icon.
             string img = "pack://application:,,,/Image/Controls/pc_ico.png";
+            if (values[0] == System.Windows.DependencyProperty.UnsetValue)
+                return new System.Windows.Media.Imaging.BitmapImage(new Uri(img, UriKind.Absolute));
                 if((int)(OSType)values[0] == (int)OSType.ePLANTFORM_WINDOWS )
                 {
                     if (values[1].ToString() == "1")
