@@ -85,8 +85,8 @@ namespace RenteVan.Mvvm
         /// <param name="machineId">代理端机器码</param>        
         public void AsyncGetServerVersion(string machineId)
         {
-            // The static list is created lazily here; AsyncUpdtServer and GetServerCurrentVer
-            // assume it already exists.
+            // The static list is created lazily here and in GetServerCurrentVer; AsyncUpdtServer
+            // treats a missing list as having no cached entry.
             if (ServerVersion == null)
             {
                 ServerVersion = new List<ServerVer>();
@@ -136,6 +136,10 @@ namespace RenteVan.Mvvm
         /// </summary>
         public void GetServerCurrentVer(string machineId)
         {
+            if (ServerVersion == null)
+            {
+                ServerVersion = new List<ServerVer>();
+            }
             MachineInfo server = CommonResource.GetServer(machineId);
             string curVer = string.Empty;
 
@@ -193,7 +197,7 @@ namespace RenteVan.Mvvm
         {
             // Requires a prior AsyncGetServerVersion for this machine; without a cached entry the
             // call fails with "参数不正确.".
-            ServerVer server = ServerVersion.Where(A => A.ServerKey == machineId).FirstOrDefault();
+            ServerVer server = ServerVersion == null ? null : ServerVersion.Where(A => A.ServerKey == machineId).FirstOrDefault();
             JResult res = new JResult();
             res.Result = false;
             if (string.IsNullOrEmpty(machineId) || server == null)
