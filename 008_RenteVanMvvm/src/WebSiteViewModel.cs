@@ -112,8 +112,14 @@ namespace RenteVan.Mvvm
             {
                 lock (this)
                 {
-                    GetWebSites();
-                    state = 0;
+                    try
+                    {
+                        GetWebSites();
+                    }
+                    finally
+                    {
+                        state = 0;
+                    }
 
                     // The callback runs on the worker thread while still holding the lock, so any
                     // UI change in it must be marshalled to the dispatcher.
@@ -133,7 +139,10 @@ namespace RenteVan.Mvvm
 
             // The list is emptied first, so readers see no sites until the per-server fetches
             // below fill it again.
-            CacheWebSites.Clear();
+            lock (CacheWebSites)
+            {
+                CacheWebSites.Clear();
+            }
 
             MachineInfo tmp_server = CommonResource.GetServer(machineId);
             if (tmp_server == null || tmp_server.hids == null)
@@ -388,26 +397,29 @@ namespace RenteVan.Mvvm
             {
                 return null;
             }
-            //匹配网站名称相同的
-            var result = CacheWebSites.Where(A => A.SiteName.ToLower() == siteName.ToLower()).FirstOrDefault();
-            if (result != null)
+            lock (CacheWebSites)
+            {
+                //匹配网站名称相同的
+                var result = CacheWebSites.Where(A => A.SiteName.ToLower() == siteName.ToLower()).FirstOrDefault();
+                if (result != null)
+                    return result;
+
+                //匹配路径完全相同的
+                result = CacheWebSites.Where(A => !string.IsNullOrEmpty(A.Path.Trim()) && siteName.ToLower() == A.Path.ToLower()).FirstOrDefault();
+                if (result == null)
+                {
+                    //匹配路径是包含的，取最长的
+                    result = CacheWebSites.Where(A => !string.IsNullOrEmpty(A.Path.Trim()) && siteName.ToLower().Contains(A.Path.ToLower())).OrderByDescending(A => A.Path.Length).FirstOrDefault();
+                }
+
+                if (result == null)
+                {
+                    //匹配网站域名相同的
+                    result = CacheWebSites.Where(A => A.Host.ToLower() == siteName.ToLower()).FirstOrDefault();
+                }
+
                 return result;
-
-            //匹配路径完全相同的
-            result = CacheWebSites.Where(A => !string.IsNullOrEmpty(A.Path.Trim()) && siteName.ToLower() == A.Path.ToLower()).FirstOrDefault();
-            if (result == null)
-            {
-                //匹配路径是包含的，取最长的
-                result = CacheWebSites.Where(A => !string.IsNullOrEmpty(A.Path.Trim()) && siteName.ToLower().Contains(A.Path.ToLower())).OrderByDescending(A => A.Path.Length).FirstOrDefault();
             }
-
-            if (result == null)
-            {
-                //匹配网站域名相同的
-                result = CacheWebSites.Where(A => A.Host.ToLower() == siteName.ToLower()).FirstOrDefault();
-            }
-
-            return result;
         }
 
         /// <summary>
@@ -420,21 +432,24 @@ namespace RenteVan.Mvvm
                 return null;
             }
 
-            //匹配路径完全相同的
-            var result = CacheWebSites.Where(A => !string.IsNullOrEmpty(A.Path.Trim()) && path.ToLower() == A.Path.ToLower()).FirstOrDefault();
-            if (result == null)
+            lock (CacheWebSites)
             {
-                //匹配路径是包含的，取最长的
-                result = CacheWebSites.Where(A => !string.IsNullOrEmpty(A.Path.Trim()) && path.ToLower().Contains(A.Path.ToLower())).OrderByDescending(A => A.Path.Length).FirstOrDefault();
-            }
+                //匹配路径完全相同的
+                var result = CacheWebSites.Where(A => !string.IsNullOrEmpty(A.Path.Trim()) && path.ToLower() == A.Path.ToLower()).FirstOrDefault();
+                if (result == null)
+                {
+                    //匹配路径是包含的，取最长的
+                    result = CacheWebSites.Where(A => !string.IsNullOrEmpty(A.Path.Trim()) && path.ToLower().Contains(A.Path.ToLower())).OrderByDescending(A => A.Path.Length).FirstOrDefault();
+                }
 
-            if (result == null)
-            {
-                //匹配网站域名相同的
-                result = CacheWebSites.Where(A => A.Host.ToLower() == path.ToLower()).FirstOrDefault();
-            }
+                if (result == null)
+                {
+                    //匹配网站域名相同的
+                    result = CacheWebSites.Where(A => A.Host.ToLower() == path.ToLower()).FirstOrDefault();
+                }
 
-            return result;
+                return result;
+            }
         }
 
         public WebSiteInfo GetWebSite(string siteName, string path)
@@ -449,9 +464,12 @@ namespace RenteVan.Mvvm
                 return null;
             }
 
-            //匹配网站名称相同且路径相同或包含的
-            var result = CacheWebSites.Where(A => A.SiteName.ToLower() == siteName.ToLower() && (A.Path.ToLower() == path.ToLower() || path.ToLower().Contains(A.Path.ToLower()))).FirstOrDefault();
-            return result;
+            lock (CacheWebSites)
+            {
+                //匹配网站名称相同且路径相同或包含的
+                var result = CacheWebSites.Where(A => A.SiteName.ToLower() == siteName.ToLower() && (A.Path.ToLower() == path.ToLower() || path.ToLower().Contains(A.Path.ToLower()))).FirstOrDefault();
+                return result;
+            }
         }
         
 
