@@ -74,6 +74,7 @@ namespace RenteVan.Mvvm
             }
         }
 
+        [NonSerialized]
         private XmlDocument document;
         /// <summary>
         /// 文档对象
