@@ -17,8 +17,8 @@ namespace RenteVan.Mvvm
 
         private MessageBox()
         {
-            // This stays null unless btnOK is clicked, so any other way of closing reports no
-            // answer.
+            // This stays null unless btnOK or btnCancel is clicked, so any other way of closing
+            // reports no answer.
             this.dialogResult = null;
             InitializeComponent();
 
@@ -80,11 +80,15 @@ namespace RenteVan.Mvvm
         {
             if (sender == null || !(sender is Button)) { return; }
 
-            // Only btnOK carries CommandParameter "1" and yields true. btnCancel ("0"), btnNone
-            // ("2") and the title-bar btnClose (no parameter) all store null.
+            // Only btnOK carries CommandParameter "1" and yields true. btnCancel ("0") yields
+            // false. btnNone ("2") and the title-bar btnClose (no parameter) store null.
             if ((sender as Button).CommandParameter != null && (sender as Button).CommandParameter.ToString() == "1")
             {
                 this.OverrideClose(true);
+            }
+            else if ((sender as Button).CommandParameter != null && (sender as Button).CommandParameter.ToString() == "0")
+            {
+                this.OverrideClose(false);
             }
             else
             {
@@ -360,7 +364,7 @@ namespace RenteVan.Mvvm
             }
             else
             {
-                // Cancel, the close button and Esc leave a null result, which is Cancel for the
+                // btnNone and the close button leave a null result, which is Cancel for the
                 // OK/Cancel and Yes/No/Cancel sets.
                 if (button == MessageBoxButton.YesNoCancel || button == MessageBoxButton.OKCancel)
                 {
