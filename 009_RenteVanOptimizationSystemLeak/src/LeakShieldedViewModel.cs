@@ -75,7 +75,7 @@ namespace RenteVan.Optimization.SystemLeak
         public void AddItems()
         {
             // Nothing more to add once every source item is shown.
-            if (Items.Count >= tmp_vm.ExpiredLeak.Items.Count)
+            if (Items == null || Items.Count >= tmp_vm.ExpiredLeak.Items.Count)
                 return;
 
             // Skip(Items.Count) resumes right after the shown items, so the source order must not
