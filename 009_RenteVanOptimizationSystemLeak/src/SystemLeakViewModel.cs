@@ -500,6 +500,13 @@ namespace RenteVan.Optimization.SystemLeak
         }
         void tmp_vulfix_getSysVuls_end(ECR ec, object user_param)
         {
+            if ((bool)ec == false)
+            {
+                ScanMessage = ec.Desc();
+                UIState = 3;
+                State = 2;
+                return;
+            }
             ScanMessage = "正在扫描：已安装补丁...";
             getInstalledVuls();
         }
@@ -1100,6 +1107,10 @@ namespace RenteVan.Optimization.SystemLeak
             if ((bool)ecr == false)
             {
                 tmp_setv_valfix_msg(user_param);
+                if (user_param is uint && FixedInfo.FixedIds.Remove((uint)user_param))
+                {
+                    FixedInfo.FixFailedCount += 1;
+                }
             }
             // Patches are repaired one at a time: each repairVuls_end starts the next queued ID.
             // Once CancelFixedLeak sets UIState to 2, the chain stops after the current patch and
