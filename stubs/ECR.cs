@@ -11,7 +11,7 @@ public sealed class ECR
         Code = code;
     }
 
-    /// <summary>The library's form with a flag (004 passes true); the stand-in keeps only the code.</summary>
+    /// <summary>The library's form with a flag (RenteVan.HomePage passes true); the stand-in keeps only the code.</summary>
     public ECR(uint code, bool flag) : this(code) { }
 
     public bool Succeeded => Code == OK;

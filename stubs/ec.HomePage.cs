@@ -1,4 +1,4 @@
-// Stand-in for the agent RPC library's error constants that the home page (004) checks: the scan
+// Stand-in for the agent RPC library's error constants that the home page (RenteVan.HomePage) checks: the scan
 // service cannot be invoked. Not the real library; see README.md (stubs/).
 public static partial class ec
 {

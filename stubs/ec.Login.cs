@@ -1,4 +1,4 @@
-// Stand-in for the agent RPC library's login error constants that the login views (005) check.
+// Stand-in for the agent RPC library's login error constants that the login views (RenteVan.Login) check.
 // Not the real library; see README.md (stubs/).
 public static partial class ec
 {

@@ -1,4 +1,4 @@
-// Stand-in for the agent RPC library's error constants that the shared library (008) checks.
+// Stand-in for the agent RPC library's error constants that the shared library (RenteVan.Mvvm) checks.
 // Not the real library; see README.md (stubs/).
 public static partial class ec
 {

@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's error constants (ec.*): the agent's refusal codes named by
-// anti-tamper (012). Not the real library; see README.md (stubs/).
+// anti-tamper (RenteVan.Web.AntiTamper). Not the real library; see README.md (stubs/).
 public static partial class ec
 {
     public static partial class T_FWSERVER

@@ -29,7 +29,7 @@ namespace RenteVan.Mvvm
         /// </summary>
         eCheckSafe = 120,           // 安全检测
         eCheckIgnore,               // 关闭检测
-        // Linux checks the home page (004) names; on Linux 108, 112 and 113 carry these.
+        // Linux checks the home page (RenteVan.HomePage) names; on Linux 108, 112 and 113 carry these.
         SysSSHPort = 108,           // SSH port
         SysRootLoginPwd = 112,      // root login by password
         SysRootLoginPublicKey = 113,// root login by public key

@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's protection-zone service (JRpc.AsveSecModelControl), the part
-// 011 (RenteVan.Protect) calls: the protection mode switch ("asve_mode", 0 = on) and a synchronous
+// RenteVan.Protect calls: the protection mode switch ("asve_mode", 0 = on) and a synchronous
 // set of the protection level, kept per server. Not the real library; see README.md (stubs/).
 using Newtonsoft.Json.Linq;
 

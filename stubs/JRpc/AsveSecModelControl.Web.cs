@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's protection-zone service (JRpc.AsveSecModelControl), the
-// part that upload protection (002) and anti-tamper (012) call: zone switches and their rules,
+// part that upload protection (RenteVan.Web.Fileup) and anti-tamper (RenteVan.Web.AntiTamper) call: zone switches and their rules,
 // kept per server. Not the real library; see README.md (stubs/).
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's protection-zone service (JRpc.AsveSecModelControl), the part
-// the shared library (008) calls: the host's protected zones ("zones" in agent-data.json) and the
+// the shared library (RenteVan.Mvvm) calls: the host's protected zones ("zones" in agent-data.json) and the
 // protection level ("protect_level"), kept per server. Not the real library; see README.md (stubs/).
 using System;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's data-transfer service (JRpc.DataTransfer), the part web
-// security (017) calls: putting a configuration document back to the one the agent shipped with.
+// security (RenteVan.Web.Security) calls: putting a configuration document back to the one the agent shipped with.
 // The documents are kept per server under "documents" (path -> XML text). Not the real library;
 // see README.md (stubs/).
 using System;

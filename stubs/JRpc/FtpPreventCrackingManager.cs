@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's FTP anti-crack service on Linux hosts
-// (JRpc.FtpPreventCrackingManager), called by 010: the switch and the FTP ports it watches, kept
+// (JRpc.FtpPreventCrackingManager), called by RenteVan.LoginRestrict: the switch and the FTP ports it watches, kept
 // per server ("ftp_prevent_cracking" in agent-data.json). Not the real library; see README.md (stubs/).
 using System.Collections.Generic;
 using System.Linq;

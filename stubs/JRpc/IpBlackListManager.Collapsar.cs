@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's IP black list service (JRpc.IpBlackListManager), the part
-// that anti-CC (013) calls: the IPs the agent has blocked for a while, kept per server
+// that anti-CC (RenteVan.Web.Collapsar) calls: the IPs the agent has blocked for a while, kept per server
 // ("ip_temp_blacklist" in agent-data.json). Not the real library; see README.md (stubs/).
 using System;
 using Newtonsoft.Json.Linq;

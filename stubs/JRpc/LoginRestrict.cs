@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's login restriction service (JRpc.LoginRestrict), called by
-// 010: the master switch, the remote desktop (or SSH) port, the crack alert, the login notify and
+// RenteVan.LoginRestrict: the master switch, the remote desktop (or SSH) port, the crack alert, the login notify and
 // the per-user rules, kept per server ("login_restrict" in agent-data.json). What a call sets, the
 // matching query returns. Not the real library; see README.md (stubs/).
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's system optimisation service (JRpc.Optimize_Option), called
-// by 001: the server's optimisation items of three kinds (other = settings, service, reg), each
+// by RenteVan.Optimization: the server's optimisation items of three kinds (other = settings, service, reg), each
 // with its state optimize_operate (0 open, 1 optimised, 2 ignored, 3 normal), kept per server
 // ("optimize" in agent-data.json). Optimise, ignore and restore change that state.
 // Not the real library; see README.md (stubs/).

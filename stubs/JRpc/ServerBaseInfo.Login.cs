@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's host information service (JRpc.ServerBaseInfo), the calls
-// the login (005) makes: the host's machine id (made once per server and kept) and its OS type
+// the login (RenteVan.Login) makes: the host's machine id (made once per server and kept) and its OS type
 // ("host" in agent-data.json: os_type, or Linux (1) for an address listed in linux_addresses). Not the real library; see README.md (stubs/).
 using System;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for the agent RPC library's host information service (JRpc.ServerBaseInfo), the call
-// the login restriction (010) makes: a restart after the remote desktop port changed.
+// the login restriction (RenteVan.LoginRestrict) makes: a restart after the remote desktop port changed.
 // Not the real library; see README.md (stubs/).
 namespace JRpc.ServerBaseInfo
 {

@@ -1,4 +1,4 @@
-// Stand-in for the agent RPC library's system check (JRpc.SystemCheck), the part the home page (004)
+// Stand-in for the agent RPC library's system check (JRpc.SystemCheck), the part the home page (RenteVan.HomePage)
 // calls: the last result, and ignoring (per server "system_check_ignore"), un-ignoring and fixing
 // the items of "system_check". Not the real library; see README.md (stubs/).
 using System;

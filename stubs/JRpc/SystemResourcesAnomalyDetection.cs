@@ -1,5 +1,5 @@
 // Stand-in for the agent's system resource monitoring (JRpc.SystemResourcesAnomalyDetection), the
-// part the system monitor pages (006) call: the monitoring switch and the CPU, memory, network and
+// part the system monitor pages (RenteVan.MonitorSystem) call: the monitoring switch and the CPU, memory, network and
 // disk alarm configs, kept per server as set ("system_monitor" in agent-data.json; the host's disks
 // come from there too). A config never set answers E_NOT_FOUND. Not the real agent; see README.md (stubs/).
 using System;

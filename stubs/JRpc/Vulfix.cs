@@ -1,4 +1,4 @@
-// Stand-in for the agent RPC library's patch service (JRpc.Vulfix), called by 009: the server's
+// Stand-in for the agent RPC library's patch service (JRpc.Vulfix), called by RenteVan.Optimization.SystemLeak: the server's
 // missing, installed, ignored, replaced and shielded (expired) patches, kept per server
 // ("vulfix" in agent-data.json), and its engine state. Scan, ignore and repair act on them; a
 // patch with no download address fails to download. Not the real library; see README.md (stubs/).

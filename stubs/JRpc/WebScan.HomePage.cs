@@ -1,4 +1,4 @@
-// Stand-in for the agent RPC library's web file scan (JRpc.WebScan), the part the home page (004)
+// Stand-in for the agent RPC library's web file scan (JRpc.WebScan), the part the home page (RenteVan.HomePage)
 // calls: the last result, and ignoring, fixing (quarantine), restoring and deleting findings of
 // "web_scan", kept per server in "web_scan_ignore" and "web_scan_fixed"; trusted link domains in
 // "web_white_domains". A file named "0xfff" stands for all files. Not the real library; see README.md (stubs/).

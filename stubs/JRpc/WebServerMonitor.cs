@@ -1,5 +1,5 @@
 // Stand-in for the agent's web server monitoring (JRpc.WebServerMonitor and its async part
-// WebServerMonitorImpl), the part the web monitor pages (007) call: the host's IIS application
+// WebServerMonitorImpl), the part the web monitor pages (RenteVan.MonitorWeb) call: the host's IIS application
 // pools and Nginx status ("web_monitor" in agent-data.json; the Nginx figures go round a series on
 // each poll) and their alarm configs, kept per server as set. Not the real agent; see README.md (stubs/).
 using System;

@@ -12,7 +12,7 @@ using Rpc = JRpc.AsveSecModelControl;
 
 namespace RenteVan.Tests
 {
-    /// <summary>Upload protection (002) and anti-tamper (012) rules as their pages send and read them.</summary>
+    /// <summary>Upload protection (RenteVan.Web.Fileup) and anti-tamper (RenteVan.Web.AntiTamper) rules as their pages send and read them.</summary>
     public class FileupAntiTamperTests
     {
         // Runs an async call and waits for its _end event.

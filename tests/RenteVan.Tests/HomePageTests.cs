@@ -10,7 +10,7 @@ using Xunit;
 namespace RenteVan.Tests
 {
     /// <summary>
-    /// 004: what the home page's jobs rest on that loads without WPF (its view model needs WPF).
+    /// RenteVan.HomePage: what the home page's jobs rest on that loads without WPF (its view model needs WPF).
     /// </summary>
     public class HomePageTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace RenteVan.Tests
 {
-    /// <summary>010: login restriction rules between the RPC form and the page's rows.</summary>
+    /// <summary>RenteVan.LoginRestrict: login restriction rules between the RPC form and the page's rows.</summary>
     public class LoginRestrictTests
     {
         [Fact]

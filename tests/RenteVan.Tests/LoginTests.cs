@@ -9,7 +9,7 @@ using Xunit;
 
 namespace RenteVan.Tests
 {
-    /// <summary>The server login (005) as the login window runs it, against the agent stand-in.</summary>
+    /// <summary>The server login (RenteVan.Login) as the login window runs it, against the agent stand-in.</summary>
     public class LoginTests
     {
         static MainViewModel LoadedViewModel()

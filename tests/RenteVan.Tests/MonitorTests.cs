@@ -5,7 +5,7 @@ using Xunit;
 
 namespace RenteVan.Tests
 {
-    /// <summary>System (006) and web server (007) monitoring: the alarm method mask the pages send.</summary>
+    /// <summary>System (RenteVan.MonitorSystem) and web server (RenteVan.MonitorWeb) monitoring: the alarm method mask the pages send.</summary>
     public class MonitorTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 namespace RenteVan.Tests
 {
     /// <summary>
-    /// Multi-server console (008). MultiServerMainViewModel reads Application.Current when it is
+    /// Multi-server console (RenteVan.Mvvm). MultiServerMainViewModel reads Application.Current when it is
     /// created, ScanViewModel's score setter and NotifyViewModel's fields are WPF: under Mono only
     /// the per-server update view model and the alert payload load.
     /// </summary>

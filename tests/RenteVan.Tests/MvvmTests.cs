@@ -31,7 +31,7 @@ namespace RenteVan.Tests
         }
     }
 
-    /// <summary>008: logins and the per-server view models, against the agent stand-in.</summary>
+    /// <summary>RenteVan.Mvvm: logins and the per-server view models, against the agent stand-in.</summary>
     public class MvvmTests
     {
         static ECR Login(string ip, string user, string password)

@@ -10,7 +10,7 @@ using Xunit;
 namespace RenteVan.Tests
 {
     /// <summary>
-    /// System optimisation (001) and system patches (009): the models their pages rest on. The
+    /// System optimisation (RenteVan.Optimization) and system patches (RenteVan.Optimization.SystemLeak): the models their pages rest on. The
     /// view models themselves are DialogViewModels and do not load here.
     /// </summary>
     public class OptimizationTests

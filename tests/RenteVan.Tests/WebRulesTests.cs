@@ -7,7 +7,7 @@ using Xunit;
 namespace RenteVan.Tests
 {
     /// <summary>
-    /// Settings documents of anti-leech (014), path redirect (016) and web security rules (017):
+    /// Settings documents of anti-leech (RenteVan.Web.Leech), path redirect (RenteVan.Web.Redirect) and web security rules (RenteVan.Web.Security):
     /// fetched from the agent, edited as each page's job edits them, saved and read back.
     /// </summary>
     [Collection("CommonResource")]

@@ -5,7 +5,7 @@ using Xunit;
 namespace RenteVan.Tests
 {
     /// <summary>
-    /// Settings documents of word filter (003), anti-CC (013) and multi-thread download (015):
+    /// Settings documents of word filter (RenteVan.Web.WordFilter), anti-CC (RenteVan.Web.Collapsar) and multi-thread download (RenteVan.Web.MultiDown):
     /// fetched from the agent, edited as each page's job edits them, saved and read back.
     /// </summary>
     public class WebXmlTests
