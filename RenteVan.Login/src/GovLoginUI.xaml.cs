@@ -286,6 +286,15 @@ namespace RenteVan.Login.ViewModel
             return tmp;
         }
 
+        // The users file keeps a password only for a user who chose to remember it.
+        public static UserInfo ForSaving(this UserInfo user)
+        {
+            if (user.IsMemoryPassWord) return user;
+            var saved = user.Copy();
+            saved.PassWord = string.Empty;
+            return saved;
+        }
+
 
     }
 }

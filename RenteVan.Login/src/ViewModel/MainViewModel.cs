@@ -356,13 +356,7 @@ namespace RenteVan.Login.ViewModel
             // The file keeps one entry per Ip: any older entry with that address is replaced by
             // the current one, whose Time was just set, so it sorts first.
             users.RemoveAll(A => A.Ip == SingleSelectUser.Ip);
-            UserInfo savedUser = SingleSelectUser;
-            if (!SingleSelectUser.IsMemoryPassWord)
-            {
-                savedUser = LoginResource.Copy(SingleSelectUser);
-                savedUser.PassWord = string.Empty;
-            }
-            users.Add(savedUser);
+            users.Add(LoginResource.ForSaving(SingleSelectUser));
             SaveLoginUsers(users);
         }
         #endregion
@@ -711,13 +705,7 @@ namespace RenteVan.Login.ViewModel
             // Cloud entries are keyed by user name and IsMultiUser, so a direct-login entry that
             // happens to share the name is kept.
             users.RemoveAll(A => A.IsMultiUser && A.UserName == MultiSelectUser.UserName);
-            UserInfo savedUser = MultiSelectUser;
-            if (!MultiSelectUser.IsMemoryPassWord)
-            {
-                savedUser = LoginResource.Copy(MultiSelectUser);
-                savedUser.PassWord = string.Empty;
-            }
-            users.Add(savedUser);
+            users.Add(LoginResource.ForSaving(MultiSelectUser));
             SaveLoginUsers(users);
 
             //准备多服务器主界面数据
