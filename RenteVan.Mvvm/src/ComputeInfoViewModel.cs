@@ -174,6 +174,8 @@ namespace RenteVan.Mvvm
                  long phy_mem, // 物理内存
                  ECR ec2, object user_param) => // 通道器错误码
             {
+                if ((bool)ec2 == false)
+                    return;
                 List<string> lstIp = new List<string>();
                 foreach (string ipStr in ip_list)
                 {

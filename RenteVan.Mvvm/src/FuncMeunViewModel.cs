@@ -461,9 +461,9 @@ namespace RenteVan.Mvvm
                 Key = FunctionType.System_OS.ToString(),
                 FuncName = "操作系统加固",
                 FuncDesc = PublicResource.SystemVer == "1" ? 
-                (tmp_server.ServerOS == OSType.ePLANTFORM_WINDOWS ? "操作系统加固开启后，将禁止以下操作：\r\n(1)将非管理员组账户添加到管理员组;\r\n(2)在系统目录下对可执行类型文件进行写操作;\r\n(3)修改host文件;\r\n(4)添加启动项;\r\n(5)加载没有数字签名的驱动;\r\n如果您有以上需求，可暂时关闭操作系统加固。" : 
+                (tmp_server == null || tmp_server.ServerOS == OSType.ePLANTFORM_WINDOWS ? "操作系统加固开启后，将禁止以下操作：\r\n(1)将非管理员组账户添加到管理员组;\r\n(2)在系统目录下对可执行类型文件进行写操作;\r\n(3)修改host文件;\r\n(4)添加启动项;\r\n(5)加载没有数字签名的驱动;\r\n如果您有以上需求，可暂时关闭操作系统加固。" : 
                 "操作系统加固后，将禁止以下操作:\r\n(1)修改passwd及shadow文件;\r\n(2)添加系统自启动项;\r\n(3)在系统目录下创建及修改可执行文件;\r\n(4)临时目录执行脚本及二进制文件;\r\n如果您有以上需求，可暂时关闭操作系统加固。") : 
-                (tmp_server.ServerOS == OSType.ePLANTFORM_WINDOWS ? "<FlowDocument xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\"><Paragraph>操作系统加固开启后，将<Bold Foreground=\"Red\">禁止</Bold>以下操作：<LineBreak/>(1)将非管理员组账户添加到管理员组;<LineBreak/>(2)在系统目录下对可执行类型文件进行写操作;<LineBreak/>(3)修改host文件;<LineBreak/>(4)添加启动项;<LineBreak/>(5)加载没有数字签名的驱动;<LineBreak/>如果您有以上需求，可暂时关闭操作系统加固。</Paragraph></FlowDocument>"
+                (tmp_server == null || tmp_server.ServerOS == OSType.ePLANTFORM_WINDOWS ? "<FlowDocument xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\"><Paragraph>操作系统加固开启后，将<Bold Foreground=\"Red\">禁止</Bold>以下操作：<LineBreak/>(1)将非管理员组账户添加到管理员组;<LineBreak/>(2)在系统目录下对可执行类型文件进行写操作;<LineBreak/>(3)修改host文件;<LineBreak/>(4)添加启动项;<LineBreak/>(5)加载没有数字签名的驱动;<LineBreak/>如果您有以上需求，可暂时关闭操作系统加固。</Paragraph></FlowDocument>"
                   : "<FlowDocument xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\"><Paragraph>操作系统加固后，将<Bold Foreground=\"Red\">禁止</Bold>以下操作：<LineBreak/>(1)修改passwd及shadow文件;<LineBreak/>(2)添加系统自启动项;<LineBreak/>(3)在系统目录下创建及修改可执行文件;<LineBreak/>(4)临时目录执行脚本及二进制文件;<LineBreak/>如果您有以上需求，可暂时关闭操作系统加固。</Paragraph></FlowDocument>"
                   ),
                 FType = FunctionType.System_OS,

@@ -92,9 +92,8 @@ namespace RenteVan.Mvvm
                     return;
                 }
 
-                // This reads selectGroup.id, so setting SelectGroup to null (or to a group not
-                // found by SetSelectGroup) throws here after PropertyChanged has already fired.
-                NotifyPropertyChanged(true, selectGroup.id, selectGroup.id, selectGroup.id, eNotifyType.OnSelectGroupChanged.ToString());
+                // A null group (or one not found by SetSelectGroup) sends the empty id.
+                NotifyPropertyChanged(true, strValueGroupId, strValueGroupId, strValueGroupId, eNotifyType.OnSelectGroupChanged.ToString());
                 #endregion
             }
         }

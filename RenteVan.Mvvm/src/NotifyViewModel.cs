@@ -559,11 +559,9 @@ namespace RenteVan.Mvvm
             tmpLst = ConvertEx(tmpTypes, FunctionType.Monitor_System_CPU);
             cacheNotifyType.AddRange(tmpLst);
 
-            // Shares key 10001 with the CPU entry, so storing 10001 as a silenced key silences
-            // both names.
             tmpTypes = new System.Collections.Generic.List<KeyValue>()
             {
-                new KeyValue{ Key = "10001",Value = "内存监控"}
+                new KeyValue{ Key = "10002",Value = "内存监控"}
             };
             tmpLst = ConvertEx(tmpTypes, FunctionType.Monitor_System_Memory);
             cacheNotifyType.AddRange(tmpLst);

@@ -23,7 +23,7 @@ namespace RenteVan.Protect.ViewModel
                 // default rather than a stale or garbage level.
                 if (!(bool)ec)
                     return;
-                ProtectLevel = level;
+                ProtectLevel = OldLevel = level;
             };
             // The end callback runs whether or not the read succeeded, so loading completes even
             // on error.
@@ -61,8 +61,8 @@ namespace RenteVan.Protect.ViewModel
 
         void Set(object para = null)
         {
-            // Skips the service call when the level is unchanged since the last accepted save, so
-            // repeated saves send nothing.
+            // Skips the service call when the level is unchanged since it was loaded or last
+            // accepted, so repeated saves send nothing.
             if (ProtectLevel == OldLevel) return;
             ECR ec = rpc_instance.call_set_rentevan_protect_level(hids, ProtectLevel, 1, true, null);
             // OldLevel advances only when the service accepts the change; a rejected call leaves
